@@ -1,0 +1,85 @@
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Main.Reporting
+{
+    /// <summary>
+    /// Hides the chart's "DataRect" child and/or scrolls the parent ScrollRect to its right end
+    /// after a chart is built. Each behaviour is switched on in the inspector.
+    /// </summary>
+    public class PostChartGeneration : MonoBehaviour
+    {
+        [SerializeField]
+        private bool _enableDataRectDeactivation;
+        [SerializeField]
+        private bool _enableScrollTillEnd;
+
+        /// <summary>
+        /// Once set, this stays true, so Update keeps calling DrawRectDisabler every frame. That
+        /// covers the case where the chart child does not exist yet.
+        /// </summary>
+        private bool _disableDrawRect;
+        private GameObject _dataRectObject;
+
+        private void Awake()
+        {
+            PostGenerationDelay();
+        }
+
+        public void PostGenerationDelay()
+        {
+            if (_enableDataRectDeactivation)
+            { 
+            //Deactivate Data Rect
+                _disableDrawRect = true;
+                DrawRectDisabler();
+            }
+            if (_enableScrollTillEnd)
+            { 
+            // Scroll Chart Till End
+                ScrollChartTillEnd();
+            }
+        }
+
+        private void Update()
+        {
+            //Deactive DataRect after first frame
+            DrawRectDisabler();
+        }
+
+        private void DrawRectDisabler()
+        {
+            if (_disableDrawRect)
+            {
+                //Running till DataRect is deactivated after formation of chart.
+                if ((_dataRectObject == null || _dataRectObject.activeSelf))
+                {
+                    // Only the first child is searched. The result is cached, so the lookup runs
+                    // once it finds something.
+                    if (_dataRectObject == null && transform.childCount > 0)
+                    {
+                            _dataRectObject = transform.GetChild(0).Find("DataRect").gameObject;
+                    }
+                    if (_dataRectObject != null && _dataRectObject.activeSelf)
+                    {
+                        //Deactivate the DataRect
+                        _dataRectObject.SetActive(false);
+                    }
+                }
+            }
+        }
+
+        private void ScrollChartTillEnd()
+        {
+            var scrollRect = transform.parent.GetComponent<ScrollRect>();
+            // A horizontal position of 1 is the right end of the ScrollRect. Nothing happens if
+            // the parent has no ScrollRect.
+            if (scrollRect != null)
+            {
+                // Scroll the chart till the end
+                scrollRect.horizontalNormalizedPosition = 1f;
+            }
+        }
+    }
+}
