@@ -159,7 +159,7 @@ namespace Control
         {
             isThreadRunning = false;
             if (logThread != null)
-                logThread.Abort();
+                logThread.Join();
         }
 
         // Stop logging thread if App closes/crashes (also Editor)
@@ -167,7 +167,7 @@ namespace Control
         {
             isThreadRunning = false;
             if (logThread != null)
-                logThread.Abort();
+                logThread.Join();
         }
     }
 }

@@ -267,11 +267,9 @@ namespace Control
             _isRunningReceive = false;
             // The flag lets loops end on their own. Closing the socket interrupts a blocked
             // ReceiveFrom.
-            _UDPThreadReceive?.Abort();
             _receivingSocket?.Close();
 
             _isRunningSend = false;
-            _UDPThreadSend?.Abort();
             _sendingSocket?.Close();
         }
 

@@ -1,0 +1,43 @@
+/// <summary>
+/// The therapy games. The number is the server's scenario_id and the entry of a programme's scenario list.
+/// </summary>
+public enum TherapyScenarios
+{
+    None = 0,
+    Algebra,
+    Alphabet,
+    Badminton,
+    BlockBreaker,
+    Bowling,
+    Coloring,
+    Dots,
+    FallingBlocks,
+    Fog,
+    FruitPicker,
+    Garden,
+    GermBuster,
+    Ghost,
+    Kitchen,
+    LawnMower,
+    Lights,
+    Marketplace,
+    Match3,
+    Memory,
+    Puzzle,
+    Racer,
+    RocketDelivery,
+    Sar,
+    Shark,
+    Shop,
+    SimonSays,
+    SlidePuzzle,
+    Slots,
+    Snowball,
+    Space,
+    Sup,
+    TableTennis,
+    Tennis,
+    TicToc,
+    TiltTable,
+    WhackAMole
+}
