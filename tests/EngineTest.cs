@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -13,6 +14,30 @@ namespace Tests
         protected EngineTest()
         {
             Engine.Reset();
+            PlayerPrefs.DeleteAll();
+        }
+
+        /// <summary>Sets a field as a scene would (serialized private fields too).</summary>
+        protected static void Set(object target, string field, object value)
+        {
+            for (Type t = target.GetType(); t != null; t = t.BaseType)
+            {
+                FieldInfo info = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+                if (info != null)
+                {
+                    info.SetValue(target, value);
+                    return;
+                }
+            }
+            throw new ArgumentException(target.GetType().Name + " has no field " + field);
+        }
+
+        /// <summary>A new object with that component, under the parent if one is given.</summary>
+        protected static T Add<T>(string name, Transform parent = null) where T : Component
+        {
+            GameObject go = new GameObject(name);
+            if (parent != null) go.transform.SetParent(parent, false);
+            return go.AddComponent<T>();
         }
 
         public virtual void Dispose()

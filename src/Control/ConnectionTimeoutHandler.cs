@@ -4,7 +4,6 @@ using TextMeshPro_tagged.modified;
 using UnityEngine;
 using UnityEngine.Localization.Settings;
 using UnityEngine.Localization.Tables;
-using ClinicianManager;
 using Main;
 using UnityEngine.UI;
 using UnityEngine.Networking;

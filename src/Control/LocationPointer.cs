@@ -8,6 +8,9 @@ namespace Control
     {
         public static Movement movement;
         public static QTCommunication qTCommunication;
+        public static ScenarioInformation scenarioInformation;
         public static ResourceLoader resourceLoader;
+        public static Main.CurrentPatient currentPatient;
+        public static Main.TherapyProgram currentTherapyProgram;
     }
 }

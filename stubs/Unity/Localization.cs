@@ -6,6 +6,15 @@ using System.Collections.Generic;
 using System.IO;
 using UnityEngine.Localization.Settings;
 using UnityEngine.Localization.Tables;
+using UnityEngine.ResourceManagement.AsyncOperations;
+
+namespace UnityEngine
+{
+    public enum SystemLanguage
+    {
+        English = 10
+    }
+}
 
 namespace UnityEngine.Localization
 {
@@ -33,10 +42,77 @@ namespace UnityEngine.Localization
 
         public TableEntryReference TableEntryReference { get; set; }
 
+        /// <summary>The locale to use instead of the selected one (there is one locale, English).</summary>
+        public Locale LocaleOverride { get; set; }
+
         public bool IsEmpty => string.IsNullOrEmpty(TableReference.TableCollectionName) || string.IsNullOrEmpty(TableEntryReference.Key);
 
         public string GetLocalizedString() =>
-            LocalizationSettings.StringDatabase.GetLocalizedString(TableReference, TableEntryReference);
+            LocalizationSettings.StringDatabase.GetLocalizedString(TableReference, TableEntryReference, LocaleOverride);
+    }
+
+    /// <summary>
+    /// A localized text asset: the file Localization/&lt;table&gt;/&lt;entry&gt;.txt in the app's output folder,
+    /// loaded at the end of the frame.
+    /// </summary>
+    public class LocalizedAsset<TObject> where TObject : Object
+    {
+        public TableReference TableReference { get; set; }
+
+        public TableEntryReference TableEntryReference { get; set; }
+
+        public AsyncOperationHandle<TObject> LoadAssetAsync()
+        {
+            AsyncOperationHandle<TObject> handle = new AsyncOperationHandle<TObject>();
+            string path = Path.Combine(LocalizedStringDatabase.TablesFolder, TableReference.TableCollectionName ?? "", (TableEntryReference.Key ?? "") + ".txt");
+            Engine.QueueSceneOperation(() =>
+            {
+                bool found = typeof(TObject) == typeof(TextAsset) && File.Exists(path);
+                handle.Complete(found ? (TObject)(Object)new TextAsset(File.ReadAllText(path)) { name = TableEntryReference.Key } : null);
+            });
+            return handle;
+        }
+    }
+}
+
+namespace UnityEngine.ResourceManagement.AsyncOperations
+{
+    public enum AsyncOperationStatus
+    {
+        None,
+        Succeeded,
+        Failed
+    }
+
+    /// <summary>A load that completes later; a handler added after it completed runs at once.</summary>
+    public class AsyncOperationHandle<TObject>
+    {
+        private Action<AsyncOperationHandle<TObject>> _completed;
+
+        public AsyncOperationStatus Status { get; private set; }
+
+        public TObject Result { get; private set; }
+
+        public bool IsDone => Status != AsyncOperationStatus.None;
+
+        public event Action<AsyncOperationHandle<TObject>> Completed
+        {
+            add
+            {
+                if (IsDone) value(this);
+                else _completed += value;
+            }
+            remove => _completed -= value;
+        }
+
+        internal void Complete(TObject result)
+        {
+            Result = result;
+            Status = result != null ? AsyncOperationStatus.Succeeded : AsyncOperationStatus.Failed;
+            Action<AsyncOperationHandle<TObject>> handlers = _completed;
+            _completed = null;
+            handlers?.Invoke(this);
+        }
     }
 }
 
@@ -105,6 +181,19 @@ namespace UnityEngine.Localization.Settings
         public static LocalizedStringDatabase StringDatabase { get; } = new LocalizedStringDatabase();
 
         public static Locale SelectedLocale { get; set; } = English;
+
+        public static event Action<Locale> SelectedLocaleChanged;
+
+        public static AvailableLocales AvailableLocales { get; } = new AvailableLocales(English);
+    }
+
+    public class AvailableLocales
+    {
+        internal AvailableLocales(Locale english) { Locales = new List<Locale> { english }; }
+
+        public List<Locale> Locales { get; }
+
+        public Locale GetLocale(SystemLanguage systemLanguage) => systemLanguage == SystemLanguage.English ? Locales[0] : null;
     }
 
     public class LocalizedStringDatabase
