@@ -1,5 +1,4 @@
 using System;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -18,19 +17,7 @@ namespace Tests
         }
 
         /// <summary>Sets a field as a scene would (serialized private fields too).</summary>
-        protected static void Set(object target, string field, object value)
-        {
-            for (Type t = target.GetType(); t != null; t = t.BaseType)
-            {
-                FieldInfo info = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (info != null)
-                {
-                    info.SetValue(target, value);
-                    return;
-                }
-            }
-            throw new ArgumentException(target.GetType().Name + " has no field " + field);
-        }
+        protected static void Set(object target, string field, object value) => Example.Program.Set(target, field, value);
 
         /// <summary>A new object with that component, under the parent if one is given.</summary>
         protected static T Add<T>(string name, Transform parent = null) where T : Component

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using TextMeshPro_tagged.modified;
 using UnityEngine;
 using UnityEngine.Localization.Settings;
 using UnityEngine.Localization.Tables;

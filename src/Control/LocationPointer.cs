@@ -8,9 +8,16 @@ namespace Control
     {
         public static Movement movement;
         public static QTCommunication qTCommunication;
+        public static ScenarioLoader scenarioLoader;
         public static ScenarioInformation scenarioInformation;
         public static ResourceLoader resourceLoader;
+        public static ConnectionTimeoutHandler connectionTimeoutHandler;
+        public static DatabaseConnection databaseConnection;
+        public static MenuController menuController;
+        public static LicenseController licenseController;
         public static Main.CurrentPatient currentPatient;
         public static Main.TherapyProgram currentTherapyProgram;
+        public static Main.MivanixModeButton mivanixModeButton;
+        public static Main.DeviceStatus deviceStatus;
     }
 }

@@ -233,3 +233,9 @@ namespace UnityEngine
         }
     }
 }
+
+namespace UnityEngine
+{
+    /// <summary>A camera; nothing is drawn.</summary>
+    public class Camera : Behaviour { }
+}

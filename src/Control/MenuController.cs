@@ -1,0 +1,121 @@
+using System.Collections.Generic;
+using Main;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+namespace Control
+{
+    /// <summary>
+    /// Shows one menu screen at a time under the menu canvas. Each navigation puts up a fresh
+    /// instance of the screen's prefab, because the screens load their data in Start, and keeps
+    /// the screens it came from for going back.
+    /// </summary>
+    public class MenuController : MonoBehaviour
+    {
+        /// <summary>One prefab per screen, indexed by the MenusList value.</summary>
+        [SerializeField] private GameObject[] menuPrefabs;
+        [SerializeField] private Transform menuParent;
+        [SerializeField] private Camera menuCamera;
+        [SerializeField] private AudioSource[] menuSounds;
+
+        public DeviceMode previousSelectedDeviceMode = DeviceMode.None;
+
+        private readonly Stack<MenusList> _history = new Stack<MenusList>();
+        private MenusList _currentMenu = MenusList.Start;
+        private GameObject _currentInstance;
+
+        private void Awake()
+        {
+            LocationPointer.menuController = this;
+            // MivanixModePicker remembers the last mode chosen; None when there is none.
+            previousSelectedDeviceMode = (DeviceMode)PlayerPrefs.GetInt("LastUsedDeviceMode", (int)DeviceMode.None);
+            SceneManager.sceneLoaded += OnSceneLoaded;
+        }
+
+        private void OnDestroy()
+        {
+            SceneManager.sceneLoaded -= OnSceneLoaded;
+        }
+
+        /// <summary>
+        /// Loading the menu scene starts again from the start screen.
+        /// </summary>
+        private void OnSceneLoaded(Scene scene, LoadSceneMode mode)
+        {
+            if (scene.name == SceneNames.MainMenu && mode == LoadSceneMode.Single)
+            {
+                _history.Clear();
+                ShowMenu(MenusList.Start);
+            }
+        }
+
+        public void ButtonNextMenu(MenusList menu)
+        {
+            if (_currentInstance != null)
+            {
+                _history.Push(_currentMenu);
+            }
+            ShowMenu(menu);
+        }
+
+        /// <summary>
+        /// Goes back to the screen before this one. With logOut the session ends and the start
+        /// screen is shown.
+        /// </summary>
+        public void ButtonPrevousMenu(bool logOut)
+        {
+            if (logOut)
+            {
+                DBManager.LogOut();
+                _history.Clear();
+                ShowMenu(MenusList.Start);
+                return;
+            }
+            ShowMenu(_history.Count > 0 ? _history.Pop() : MenusList.Start);
+        }
+
+        public void EnableCamera(bool enable)
+        {
+            if (menuCamera != null)
+            {
+                menuCamera.enabled = enable;
+            }
+        }
+
+        public void EnableSounds()
+        {
+            SetSoundsEnabled(true);
+        }
+
+        public void DisableSounds()
+        {
+            SetSoundsEnabled(false);
+        }
+
+        private void SetSoundsEnabled(bool enable)
+        {
+            if (menuSounds == null) return;
+            foreach (AudioSource sound in menuSounds)
+            {
+                if (sound != null) sound.enabled = enable;
+            }
+        }
+
+        private void ShowMenu(MenusList menu)
+        {
+            if (_currentInstance != null)
+            {
+                Destroy(_currentInstance);
+            }
+            _currentMenu = menu;
+            GameObject prefab = (int)menu < menuPrefabs.Length ? menuPrefabs[(int)menu] : null;
+            if (prefab == null)
+            {
+                Debug.LogError("No menu prefab for " + menu);
+                _currentInstance = null;
+                return;
+            }
+            _currentInstance = Instantiate(prefab, menuParent);
+        }
+    }
+}
