@@ -1,6 +1,5 @@
 using System;
 using Control;
-using Managers;
 using Main;
 using TMPro;
 using UnityEngine;
@@ -8,7 +7,6 @@ using UnityEngine.Events;
 using UnityEngine.Localization;
 using UnityEngine.Localization.Tables;
 using UnityEngine.UI;
-using static Control.JointSelector;
 using Button = UnityEngine.UI.Button;
 
 public class TPScenario : MonoBehaviour
