@@ -25,9 +25,6 @@ namespace UnityEngine
         private static float _fixedAccumulator;
         private static int _deferDepth;
 
-        /// <summary>Called after each fixed step's FixedUpdate (the physics stand-in hooks in here).</summary>
-        public static event Action physicsStep;
-
         /// <summary>Makes the builder the way to load the scene of that name.</summary>
         public static void RegisterScene(string name, Action builder) => Scenes.builders[name] = builder;
 
@@ -56,7 +53,7 @@ namespace UnityEngine
                 _fixedAccumulator -= Time.fixedDeltaTime;
                 Time.fixedTime += Time.fixedDeltaTime;
                 SendToAll("FixedUpdate");
-                try { physicsStep?.Invoke(); }
+                try { PhysicsWorld.Step(); }
                 catch (Exception e) { Debug.LogException(e); }
                 Coroutines.Resume(Coroutine.Wait.FixedUpdate);
             }
@@ -132,6 +129,7 @@ namespace UnityEngine
             Scenes.Reset();
             Input.Reset();
             Time.Reset();
+            PhysicsWorld.Reset();
             _lastFrameSeconds = -1;
             _fixedAccumulator = 0f;
         }

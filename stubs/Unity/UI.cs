@@ -233,9 +233,3 @@ namespace UnityEngine
         }
     }
 }
-
-namespace UnityEngine
-{
-    /// <summary>A camera; nothing is drawn.</summary>
-    public class Camera : Behaviour { }
-}
