@@ -36,6 +36,7 @@ namespace Example
             control.AddComponent<QTCommunication>();
             control.AddComponent<Movement>();
             control.AddComponent<ResourceLoader>();
+            control.AddComponent<ScenarioLoader>();
             Set(control.AddComponent<ScenarioInformation>(), "_scenarioIcons", BlankTextures(25));
             control.AddComponent<CurrentPatient>();
             Set(control.AddComponent<DatabaseConnection>(), "baseUrl", BackendUrl);

@@ -51,7 +51,8 @@ namespace Control
 
         public void ButtonNextMenu(MenusList menu)
         {
-            if (_currentInstance != null)
+            // Showing the current menu again (as after a game) only renews it.
+            if (_currentInstance != null && menu != _currentMenu)
             {
                 _history.Push(_currentMenu);
             }

@@ -232,6 +232,7 @@ namespace Control
             // Restores normal time in case the game had paused or slowed it.
             Time.timeScale = 1;
             LocationPointer.menuController.EnableCamera(true);
+            LocationPointer.menuController.ButtonNextMenu(menuLoadedOnExit);
             gameControler.SetAudioListener(true);
         }
 
