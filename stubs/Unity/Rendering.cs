@@ -99,6 +99,100 @@ namespace UnityEngine
     public class Camera : Behaviour
     {
         public float orthographicSize { get; set; } = 5f;
+        public RenderTexture targetTexture { get; set; }
+
+        /// <summary>Nothing is drawn.</summary>
+        public void Render() { }
+    }
+
+    public enum TextureFormat
+    {
+        RGBA32 = 4
+    }
+
+    public class RenderTexture : Texture
+    {
+        public RenderTexture(int width, int height, int depth)
+        {
+            this.width = width;
+            this.height = height;
+        }
+
+        public static RenderTexture active { get; set; }
+    }
+
+    /// <summary>A texture whose pixels stay blank (white): nothing is rendered to read from.</summary>
+    public class Texture2D : Texture
+    {
+        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
+        {
+            this.width = width;
+            this.height = height;
+        }
+
+        public void ReadPixels(Rect source, int destX, int destY) { }
+
+        public void Apply() { }
+
+        /// <summary>A PNG of the texture's size (8-bit RGBA, all white).</summary>
+        public byte[] EncodeToPNG()
+        {
+            using (System.IO.MemoryStream png = new System.IO.MemoryStream())
+            {
+                png.Write(new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 }, 0, 8);
+                byte[] header = new byte[13];
+                WriteBigEndian(header, 0, (uint)width);
+                WriteBigEndian(header, 4, (uint)height);
+                header[8] = 8;
+                header[9] = 6;
+                WriteChunk(png, "IHDR", header);
+                using (System.IO.MemoryStream raw = new System.IO.MemoryStream())
+                {
+                    using (System.IO.Compression.ZLibStream zlib = new System.IO.Compression.ZLibStream(raw, System.IO.Compression.CompressionLevel.Fastest, true))
+                    {
+                        byte[] row = new byte[1 + width * 4];
+                        for (int i = 1; i < row.Length; i++) row[i] = 255;
+                        for (int y = 0; y < height; y++) zlib.Write(row, 0, row.Length);
+                    }
+                    WriteChunk(png, "IDAT", raw.ToArray());
+                }
+                WriteChunk(png, "IEND", new byte[0]);
+                return png.ToArray();
+            }
+        }
+
+        private static void WriteChunk(System.IO.Stream png, string type, byte[] data)
+        {
+            byte[] length = new byte[4];
+            WriteBigEndian(length, 0, (uint)data.Length);
+            png.Write(length, 0, 4);
+            byte[] typed = new byte[4 + data.Length];
+            System.Text.Encoding.ASCII.GetBytes(type).CopyTo(typed, 0);
+            data.CopyTo(typed, 4);
+            png.Write(typed, 0, typed.Length);
+            byte[] crc = new byte[4];
+            WriteBigEndian(crc, 0, Crc32(typed));
+            png.Write(crc, 0, 4);
+        }
+
+        private static void WriteBigEndian(byte[] buffer, int offset, uint value)
+        {
+            buffer[offset] = (byte)(value >> 24);
+            buffer[offset + 1] = (byte)(value >> 16);
+            buffer[offset + 2] = (byte)(value >> 8);
+            buffer[offset + 3] = (byte)value;
+        }
+
+        private static uint Crc32(byte[] data)
+        {
+            uint crc = 0xFFFFFFFF;
+            foreach (byte b in data)
+            {
+                crc ^= b;
+                for (int k = 0; k < 8; k++) crc = (crc & 1) != 0 ? (crc >> 1) ^ 0xEDB88320 : crc >> 1;
+            }
+            return ~crc;
+        }
     }
 
     public class Skybox : Behaviour
