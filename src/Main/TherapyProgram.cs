@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 
 namespace Main
@@ -136,8 +137,9 @@ namespace Main
             {
                 return "";
             }
-            // duration is divided by 60, so a duration of 300 is written as "5".
-            return string.Join(",", scenarios.Select(s => (s.duration / 60.0f).ToString()));
+            // duration is divided by 60, so a duration of 300 is written as "5" and 150 as "2.5",
+            // with a '.' whatever the system's culture.
+            return string.Join(",", scenarios.Select(s => (s.duration / 60.0f).ToString(CultureInfo.InvariantCulture)));
         }
 
         public string GetSecondarySettingsAsString()
