@@ -26,6 +26,7 @@ namespace Example
         {
             Engine.RegisterScene(SceneNames.Control, BuildControlScene);
             Engine.RegisterScene(SceneNames.MainMenu, () => new GameObject("MainMenu"));
+            Engine.RegisterScene("SceneTest", BuildTestScene);
         }
 
         /// <summary>The boot scene: the services kept across scene loads on Controller's object.</summary>
@@ -40,6 +41,7 @@ namespace Example
             control.AddComponent<CurrentPatient>();
             Set(control.AddComponent<DatabaseConnection>(), "baseUrl", BackendUrl);
             control.AddComponent<LicenseController>();
+            Set(control.AddComponent<ConnectionMonitor>(), "_disconnectionPopupPrefab", DisconnectPopup());
 
             Transform canvas = Child<Canvas>(control, "Canvas").transform;
             ConnectionTimeoutHandler handler = control.AddComponent<ConnectionTimeoutHandler>();
@@ -54,6 +56,37 @@ namespace Example
             Set(menu, "menuPrefabs", Menus);
             Set(menu, "menuParent", canvas);
             Set(menu, "menuCamera", Child<Camera>(control, "MenuCamera"));
+        }
+
+        /// <summary>The board test screen (Alt+T): forces, total, centred position and angles; Offset, Centre, Back.</summary>
+        public static void BuildTestScene()
+        {
+            GameObject screen = new GameObject("SceneTest", typeof(RectTransform));
+            UpdateScreen update = screen.AddComponent<UpdateScreen>();
+            update.Sphere = new GameObject("Sphere");
+            update.Sum1 = new GameObject("Sum1");
+            update.Sum2 = new GameObject("Sum2");
+            update.IMUobject = new GameObject("IMU");
+            update.OffsetButton = Child<Button>(screen, "Offset");
+            update.CenterButton = Child<Button>(screen, "Center");
+            update.BackButton = Child<Button>(screen, "Back");
+            update.force_Text = new Text[4];
+            for (int i = 0; i < 4; i++) update.force_Text[i] = Child<Text>(screen, "Force" + i);
+            update.FS_Text = Child<Text>(screen, "Total");
+            update.x_Text = Child<Text>(screen, "X");
+            update.y_Text = Child<Text>(screen, "Y");
+            update.Angle_x = Child<Text>(screen, "AngleX");
+            update.Angle_y = Child<Text>(screen, "AngleY");
+        }
+
+        /// <summary>The popup ConnectionMonitor puts up while the plate is gone: the sensor's icon and name.</summary>
+        public static GameObject DisconnectPopup()
+        {
+            GameObject popup = Engine.Prefab(new GameObject("SensorDisconnectPopup", typeof(RectTransform)));
+            SensorDisconnectPopup component = popup.AddComponent<SensorDisconnectPopup>();
+            Set(component, "sensorIconDisplay", Child<Image>(popup, "Icon"));
+            Set(component, "sensorNameText", Child<TextMeshProUGUI>(popup, "Name"));
+            return popup;
         }
 
         /// <summary>The loading indicator: a LoadingTextController with its text.</summary>

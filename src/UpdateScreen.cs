@@ -76,12 +76,12 @@ public class UpdateScreen : MonoBehaviour {
     }
     void Click_back()
     {
-        SceneManager.LoadScene("MainScene");
+        SceneManager.LoadScene(Control.SceneNames.MainMenu);
     }
 
     void ProcessKeys()
     {
-        // Escape, which is also the Android back button in Unity, returns to MainScene.
+        // Escape, which is also the Android back button in Unity, returns to MainMenu.
         if (Input.GetKeyDown(KeyCode.Escape))
         {
             Click_back();
