@@ -89,10 +89,11 @@ namespace Tests
             Engine.RegisterScene(ScenarioInformation.GetSceneName(scenario), () => builder(gameUI));
         }
 
-        /// <summary>The running game's UI once its scene is up and the range of motion panel is shown.</summary>
+        /// <summary>The running game's UI once its scene is up and the range of motion panel has started.</summary>
         protected static GameUI WaitForGameUI()
         {
             Assert.True(Engine.RunUntil(() => GameObject.Find("GameUI(Clone)") != null, 5f));
+            Engine.Step();
             return GameObject.Find("GameUI(Clone)").GetComponent<GameUI>();
         }
 
