@@ -40,9 +40,31 @@ namespace UnityEngine
         public virtual int height { get; set; }
     }
 
+    public class Texture2D : Texture
+    {
+        public Texture2D(int width, int height)
+        {
+            this.width = width;
+            this.height = height;
+        }
+    }
+
     public class Sprite : Object
     {
         public Texture texture { get; set; }
+        public Rect rect { get; set; }
+
+        /// <summary>A sprite showing that part of the texture.</summary>
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
+        {
+            return new Sprite { texture = texture, rect = rect };
+        }
+    }
+
+    /// <summary>Assets loaded by path: the stand-in ships none, so nothing is found.</summary>
+    public static class Resources
+    {
+        public static T Load<T>(string path) where T : Object => null;
     }
 
     public class TextAsset : Object

@@ -198,6 +198,11 @@ namespace Games.Lights
 			}
 			transform.position = new Vector3(x, y, 0f);
 
+			// Change per frame, the unit of the 0.05 standing-still bound here and in LightsSegment.
+			droneVelocity = ((Vector2)transform.position - oldPosition) / (Time.frameCount - oldTime);
+			oldPosition = transform.position;
+			oldTime = Time.frameCount;
+
 			if (canControlY)
 			{
 				SetColorGradient();

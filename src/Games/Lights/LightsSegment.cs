@@ -51,11 +51,11 @@ namespace Games.Lights
             this.playerScript = playerScript;
 
 
-			// Normal and Medium share one setup. Hard gets a smaller lens and a shorter, brighter
+			// Easy and Medium share one setup. Hard gets a smaller lens and a shorter, brighter
 			// light. Any other value is logged and leaves the light as in the prefab.
 			switch (lightsMain.difficulty)
 			{
-				case Difficulty.Normal:
+				case Difficulty.Easy:
 				case Difficulty.Medium:
 					pointLight.range = 1.6f;
 					pointLight.intensity = 12f;
