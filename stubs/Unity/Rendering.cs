@@ -124,11 +124,13 @@ namespace UnityEngine
     /// <summary>A texture whose pixels stay blank (white): nothing is rendered to read from.</summary>
     public class Texture2D : Texture
     {
-        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
+        public Texture2D(int width, int height)
         {
             this.width = width;
             this.height = height;
         }
+
+        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) : this(width, height) { }
 
         public void ReadPixels(Rect source, int destX, int destY) { }
 
