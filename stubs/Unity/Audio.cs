@@ -52,10 +52,15 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>Assets loaded by path: the stand-in ships none, so nothing is found.</summary>
+    /// <summary>Assets loaded by path: the app's art is not here, so a load gives a blank placeholder named by its path.</summary>
     public static class Resources
     {
-        public static T Load<T>(string path) where T : Object => null;
+        public static T Load<T>(string path) where T : Object
+        {
+            T asset = typeof(T) == typeof(Texture2D) ? (T)(Object)new Texture2D(1, 1) : (T)System.Activator.CreateInstance(typeof(T), true);
+            asset.name = path;
+            return asset;
+        }
     }
 
     public class TextAsset : Object
