@@ -926,7 +926,7 @@ namespace Assessments
             // the step along the target direction. The reached branch uses straight target
             // distance over path length: 4° over a 5° path gives 80. The other branch uses the
             // largest single step along the direction instead.
-            if (_pointReached)
+            if (assessmentData.losPointReached[_currentPointIndex])
             {
                 dcl = 100f * ld / ajtTotal;
             }

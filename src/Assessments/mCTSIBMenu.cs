@@ -1,11 +1,9 @@
 using UnityEngine;
 using UnityEngine.UI;
 using System;
-using Control = MivanixUnity.Controller.ForceController;
 using TMPro;
 using UnityEngine.Localization.Tables;
 using UnityEngine.Localization.Settings;
-using Globals = Configs.Globals;
 
 namespace Assessments
 {

@@ -11,6 +11,7 @@ namespace Control
         public static ScenarioLoader scenarioLoader;
         public static ScenarioInformation scenarioInformation;
         public static ResourceLoader resourceLoader;
+        public static LoggingHandler loggingScript;
         public static ConnectionTimeoutHandler connectionTimeoutHandler;
         public static DatabaseConnection databaseConnection;
         public static MenuController menuController;
