@@ -190,9 +190,9 @@ namespace Main
             // Input is in seconds. For example, 4500 s shows "1h 15min" and 3599 s shows "59min";
             // leftover seconds are dropped.
             System.TimeSpan t = System.TimeSpan.FromSeconds(GetTotalPlayTime(mode));
-            if (t.Hours >= 1)
+            if (t.TotalHours >= 1)
             {
-                return string.Format("{0}h {1}min", t.Hours, t.Minutes);
+                return string.Format("{0}h {1}min", (int)t.TotalHours, t.Minutes);
             }
             else
             {
