@@ -36,6 +36,7 @@ namespace Example
             control.AddComponent<Controller>();
             control.AddComponent<QTCommunication>();
             control.AddComponent<Movement>();
+            control.AddComponent<LoggingHandler>();
             control.AddComponent<ResourceLoader>();
             control.AddComponent<ScenarioLoader>();
             Set(control.AddComponent<ScenarioInformation>(), "_scenarioIcons", BlankTextures(25));

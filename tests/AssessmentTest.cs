@@ -15,7 +15,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// A signed-in session with a selected patient (height 180 cm), the LoggingHandler in the boot
+    /// A signed-in session with a selected patient (height 180 cm), the LoggingHandler of the boot
     /// scene, and an assessment scene built as its scene file would be: the AssessmentUI with the
     /// setup, positioning and results panels, and the runner under test. The assessment is opened
     /// from the assessment list, as the user does.
@@ -36,11 +36,6 @@ namespace Tests
             DBManager.institutionID = "1";
             backend.Data.Patients.Add(new Backend.StoredPatient { Id = PatientId, InstitutionId = "1", Name = "Ivan", Surname = "Horvat", Date = "1970-05-04", Gender = "Male", Height = "180", Injury = "Other" });
             LocationPointer.currentPatient.SelectPatient(new Patient(PatientId, "Ivan", "Horvat", "1970-05-04", "Male", "180", "Other", ""));
-            // The boot scene's LoggingHandler, unless example/Program.cs already adds it.
-            if (LocationPointer.menuController.GetComponent<LoggingHandler>() == null)
-            {
-                LocationPointer.menuController.gameObject.AddComponent<LoggingHandler>();
-            }
         }
 
         #region The assessment list

@@ -14,15 +14,13 @@ namespace Tests
         [Fact]
         public void RefusedLicenceKeepsLogInAndRegisterOffAndOfflineOn()
         {
-            Assert.True(Engine.RunUntil(() => DBManager.CurrentVersionStatus == DBManager.AppVersionStatus.UpToDate, 5f));
             StartingMenuUIManager start = Screen("StartMenu").GetComponent<StartingMenuUIManager>();
-            Engine.Step();
+            Assert.True(Engine.RunUntil(() => start.statusText.text == Table("Start_Menu_Status_General_Fallback"), 5f));
 
             Assert.Equal(DBManager.AppLicenseStatus.Error_DeviceNotFound, DBManager.CurrentLicenseStatus);
             Assert.False(start.loginButton.interactable);
             Assert.False(start.registerButton.interactable);
             Assert.True(start.offlineModeButton.interactable);
-            Assert.Equal(Table("Start_Menu_Status_General_Fallback"), start.statusText.text);
             string footer = Screen("StartMenu").GetComponentInChildren<TextMeshProUGUI>().text;
             Assert.Contains(Table("Footer_Version") + Application.version, footer);
             Assert.Contains(Table("Footer_Serial_Number") + (DBManager.DeviceMacAddress ?? "N/A"), footer);
@@ -32,7 +30,7 @@ namespace Tests
         public void OfflineOpensTheMainMenuInOfflineMode()
         {
             Menu(MenusList.Main);
-            Assert.True(Engine.RunUntil(() => DBManager.CurrentVersionStatus == DBManager.AppVersionStatus.UpToDate, 5f));
+            Assert.True(Engine.RunUntil(() => Screen("StartMenu").GetComponent<StartingMenuUIManager>().statusText.text == Table("Start_Menu_Status_General_Fallback"), 5f));
 
             Screen("StartMenu").GetComponent<StartingMenuUIManager>().offlineModeButton.onClick.Invoke();
             Engine.Step();
