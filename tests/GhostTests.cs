@@ -116,13 +116,12 @@ namespace Tests
             Assert.Equal(2, scared.Count);
             Assert.Equal("20", end.transform.Find("EndScore").GetComponent<TMPro.TextMeshProUGUI>().text);
             gameUI.gameOverlay.QuickExit();
-            Assert.True(Engine.RunUntil(() => backend.Data.TherapySessions.Count == 1 && Screen("TherapyScenarios") != null, 5f));
+            Assert.True(Engine.RunUntil(() => backend.Data.TherapySessions.Count == 1 && Screen("TherapyScenarios") != null && GameObject.Find("MainScript") == null, 5f));
             Backend.StoredTherapySession session = backend.Data.TherapySessions[0];
             Assert.Equal(((int)TherapyScenarios.Ghost).ToString(), session.ScenarioId);
             Assert.Equal(((int)Difficulty.Hard).ToString(), session.Difficulty);
             Assert.Equal("20", session.Score);
             Assert.Equal("5", session.TimePlayed);
-            Assert.Null(GameObject.Find("MainScript"));
         }
 
         [Fact]

@@ -141,7 +141,7 @@ namespace Tests
         private void FlyTo(Vector3 point) => board.SetSamples(Lean(point));
 
         [Fact]
-        public void Played_from_the_board_each_light_hovered_over_reveals_its_slice_for_10_points_and_the_score_is_saved()
+        public void PlayedFromTheBoardEachLightHoveredOverRevealsItsSliceFor10PointsAndTheScoreIsSaved()
         {
             RegisterLights(2, 2);
             GameUI gameUI = Start(Difficulty.Medium, 7, 3);
@@ -164,7 +164,7 @@ namespace Tests
 
             Assert.True(Engine.RunUntil(() => GameOver(gameUI), 8f));
             gameUI.gameOverlay.QuickExit();
-            Assert.True(Engine.RunUntil(() => backend.Data.TherapySessions.Count == 1 && Screen("TherapyScenarios") != null, 5f));
+            Assert.True(Engine.RunUntil(() => backend.Data.TherapySessions.Count == 1 && Screen("TherapyScenarios") != null && GameObject.Find("LightsMain") == null, 5f));
             Backend.StoredTherapySession session = backend.Data.TherapySessions[0];
             Assert.Equal(((int)TherapyScenarios.Lights).ToString(), session.ScenarioId);
             Assert.Equal("40", session.Score);
@@ -172,11 +172,10 @@ namespace Tests
             Assert.Equal("3", session.SecondSetting);
             Assert.Equal("7", session.TimeSet);
             Assert.Equal("7", session.TimePlayed);
-            Assert.Null(GameObject.Find("LightsMain"));
         }
 
         [Fact]
-        public void Easy_flies_level_over_one_row_and_a_finished_picture_lands_the_drone_and_brings_the_next()
+        public void EasyFliesLevelOverOneRowAndAFinishedPictureLandsTheDroneAndBringsTheNext()
         {
             RegisterLights(2, 2, pictureTime: 0.5f);
             GameUI gameUI = Start(Difficulty.Easy, 60, 0);
@@ -210,7 +209,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Sweeping_over_a_light_does_not_reveal_it_only_hovering_still_does()
+        public void SweepingOverALightDoesNotRevealItOnlyHoveringStillDoes()
         {
             RegisterLights(2, 1);
             GameUI gameUI = Start(Difficulty.Easy, 60, 0);
@@ -229,7 +228,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Paused_or_in_the_range_of_motion_panel_no_light_is_revealed_and_exiting_early_saves_what_was_played()
+        public void PausedOrInTheRangeOfMotionPanelNoLightIsRevealedAndExitingEarlySavesWhatWasPlayed()
         {
             RegisterLights(2, 1);
             GameUI gameUI = Start(Difficulty.Easy, 60, 0);
