@@ -98,7 +98,13 @@ namespace Tests
         /// </summary>
         protected void RegisterAssessment<T>(AssessmentType type, Action<T> wire) where T : AbstractAssessment
         {
-            Engine.RegisterScene(ScenarioInformation.GetAssessmentSceneName(type), () =>
+            RegisterAssessment(ScenarioInformation.GetAssessmentSceneName(type), type, wire);
+        }
+
+        /// <summary>The same, under a scene name of the host's choosing.</summary>
+        protected void RegisterAssessment<T>(string sceneName, AssessmentType type, Action<T> wire) where T : AbstractAssessment
+        {
+            Engine.RegisterScene(sceneName, () =>
             {
                 GameObject root = new GameObject("Assessment", typeof(RectTransform));
                 ui = root.AddComponent<AssessmentUI>();
