@@ -179,7 +179,7 @@ namespace Main.Reporting
             List<AssessmentAnalysisSessionResult> results = assessmentAnalysis.data;
 
             // Set Y-axis title
-            string yAxisTitle = ReportLocalizedStrings.GetYAxisTitle(assessmentAnalysis.type);
+            string yAxisTitle = ReportLocalizedStrings.GetYAxisTitle(assessmentAnalysis.type, 0);
             ezChartForCapture.GetComponent<ChartOptions>().yAxis.title = yAxisTitle;
 
             // Apply assessment-specific chart configuration

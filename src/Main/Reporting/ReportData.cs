@@ -96,7 +96,7 @@ namespace Main.Reporting
                 foreach (Control.SessionResult session in results.allSessionResults) {
                     // Seconds are summed per mode, so COP sessions of 120 and 300 give 420.
                     // Sessions in any other mode are logged and left out of both totals.
-                    if (session.mivanixMode == (int)DeviceMode.COP) {
+                    if (session.mivanixMode == (int)DeviceMode.Force) {
                         COPTrainingDurationinSeconds += session.timePlayed;
                     } else if (session.mivanixMode == (int)DeviceMode.Tilt) {
                         TiltTrainingDurationInSeconds += session.timePlayed;

@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using Control;
-using DataModels;
 using QuestPDF.Fluent;
 using QuestPDF.Infrastructure;
 using UnityEngine;
