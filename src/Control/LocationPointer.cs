@@ -20,5 +20,7 @@ namespace Control
         public static Main.TherapyProgram currentTherapyProgram;
         public static Main.MivanixModeButton mivanixModeButton;
         public static Main.DeviceStatus deviceStatus;
+        public static Main.Reporting.AssessmentReport currentAssessmentReport;
+        public static Main.Reporting.TherapyReport currentTherapyReport;
     }
 }

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Assessments;
 using ChartUtil;
 using Control;
-using Main.Questioning;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using TMPro;

@@ -23,7 +23,7 @@ namespace Main.Reporting
                 .GetTable("MivanixLanguagesTable");
             string second_unit = stringTable.GetEntry("Result_Value_Seconds").GetLocalizedString();
 
-            string percentage_unit = stringTable.GetEntry("Result_Value_Seconds").GetLocalizedString();
+            string percentage_unit = stringTable.GetEntry("Result_Deg_Per_Sec").GetLocalizedString();
 
             _avgReactionTime.text = $"{element.results[0]:F1} {second_unit}";
             _avgMovementVelocity.text = $"{element.results[1]:F1} {percentage_unit}";

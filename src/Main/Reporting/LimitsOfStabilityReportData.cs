@@ -78,7 +78,7 @@ namespace Main.Reporting
         {
             string averageMaxVelocityLowercase = stringTable.GetEntry("Label_Result_Average_MVL").GetLocalizedString();
             float averageMaxVelocity = (float)Math.Round(averageMVLValue, 2, MidpointRounding.AwayFromZero);
-            string averageMaxVelocityUnit = stringTable.GetEntry("Result_Value_Seconds").GetLocalizedString();
+            string averageMaxVelocityUnit = stringTable.GetEntry("Result_Deg_Per_Sec").GetLocalizedString();
             return $"{averageMaxVelocityLowercase} {averageMaxVelocity} {averageMaxVelocityUnit}";
         }
 
