@@ -6,6 +6,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.Localization;
 using UnityEngine.Localization.Settings;
+using Assessments;
 using Xunit;
 
 namespace Tests
@@ -65,6 +66,43 @@ namespace Tests
             TMP_InputField field = Child<TMP_InputField>(parent, name);
             field.text = text;
             return field;
+        }
+    
+
+        /// <summary>The stabilometry graph's axes on its own object, with its path and ellipse series.</summary>
+        protected static void WireStabilometryGraph(StabilometryGraph graph)
+        {
+            WMG_Axis_Graph axes = Graph(graph.gameObject, 10f);
+            Set(graph, "_series", new[] { Series(axes, "Path"), Series(axes, "Ellipse") });
+        }
+
+        /// <summary>The limits of stability graph's line graph (a series per direction) and points graph (pass and fail).</summary>
+        protected static void WireLimitsGraph(LimitsOfStabilityGraph graph)
+        {
+            WMG_Axis_Graph lines = Graph(Child<RectTransform>(graph.gameObject, "Lines").gameObject, 10f);
+            for (int i = 1; i <= 8; i++) Series(lines, "Direction" + i);
+            WMG_Axis_Graph points = Graph(Child<RectTransform>(graph.gameObject, "Points").gameObject, 10f);
+            Set(graph, "_lineGraph", lines);
+            Set(graph, "_pointsGraph", points);
+            Set(graph, "_limitsPointsPassSeries", Series(points, "Pass"));
+            Set(graph, "_limitsPointsFailSeries", Series(points, "Fail"));
+        }
+
+        protected static WMG_Axis_Graph Graph(GameObject go, float range)
+        {
+            WMG_Axis_Graph graph = go.AddComponent<WMG_Axis_Graph>();
+            graph.xAxis.AxisMinValue = -range;
+            graph.xAxis.AxisMaxValue = range;
+            graph.yAxis.AxisMinValue = -range;
+            graph.yAxis.AxisMaxValue = range;
+            return graph;
+        }
+
+        protected static WMG_Series Series(WMG_Axis_Graph graph, string name)
+        {
+            WMG_Series series = Child<WMG_Series>(graph.gameObject, name);
+            graph.lineSeries.Add(series.gameObject);
+            return series;
         }
     }
 }

@@ -218,19 +218,12 @@ namespace Tests
             {
                 case AssessmentType.Stabilometry:
                     StabilometryGraph stabilometry = Child<StabilometryGraph>(results, "StabilometryGraph");
-                    WMG_Axis_Graph graph = Graph(stabilometry.gameObject, 10f);
-                    Set(stabilometry, "_series", new[] { Series(graph, "Path"), Series(graph, "Ellipse") });
+                    WireStabilometryGraph(stabilometry);
                     Set(ui, "_stabilometryGraph", stabilometry);
                     break;
                 case AssessmentType.LimitsOfStability:
                     LimitsOfStabilityGraph limits = Child<LimitsOfStabilityGraph>(results, "LimitsGraph");
-                    WMG_Axis_Graph lines = Graph(Child<RectTransform>(limits.gameObject, "Lines").gameObject, 10f);
-                    for (int i = 0; i < 8; i++) Series(lines, "Direction" + (i + 1));
-                    WMG_Axis_Graph points = Graph(Child<RectTransform>(limits.gameObject, "Points").gameObject, 10f);
-                    Set(limits, "_lineGraph", lines);
-                    Set(limits, "_pointsGraph", points);
-                    Set(limits, "_limitsPointsPassSeries", Series(points, "Pass"));
-                    Set(limits, "_limitsPointsFailSeries", Series(points, "Fail"));
+                    WireLimitsGraph(limits);
                     Set(ui, "_limitsOfStabilityGraph", limits);
                     break;
                 case AssessmentType.Symmetry:
@@ -244,22 +237,7 @@ namespace Tests
             }
         }
 
-        private static WMG_Axis_Graph Graph(GameObject go, float range)
-        {
-            WMG_Axis_Graph graph = go.AddComponent<WMG_Axis_Graph>();
-            graph.xAxis.AxisMinValue = -range;
-            graph.xAxis.AxisMaxValue = range;
-            graph.yAxis.AxisMinValue = -range;
-            graph.yAxis.AxisMaxValue = range;
-            return graph;
-        }
 
-        private static WMG_Series Series(WMG_Axis_Graph graph, string name)
-        {
-            WMG_Series series = Child<WMG_Series>(graph.gameObject, name);
-            graph.lineSeries.Add(series.gameObject);
-            return series;
-        }
 
         /// <summary>The parts of a runner that every one has: its beep.</summary>
         protected static void Beep(AbstractAssessment assessment)

@@ -141,8 +141,7 @@ namespace Tests
             GameObject prefab = Engine.Prefab(new GameObject("StabilometryAnalysisImages", typeof(RectTransform)));
             ((RectTransform)prefab.transform).sizeDelta = new Vector2(400f, 400f);
             StabilometryGraph graph = prefab.AddComponent<StabilometryGraph>();
-            WMG_Axis_Graph axes = Graph(prefab);
-            Set(graph, "_series", new[] { Series(axes, "Path"), Series(axes, "Ellipse") });
+            WireStabilometryGraph(graph);
             return prefab;
         }
 
@@ -151,32 +150,11 @@ namespace Tests
             GameObject prefab = Engine.Prefab(new GameObject("LimitsOfStabilityGraph", typeof(RectTransform)));
             ((RectTransform)prefab.transform).sizeDelta = new Vector2(400f, 400f);
             LimitsOfStabilityGraph graph = prefab.AddComponent<LimitsOfStabilityGraph>();
-            WMG_Axis_Graph lines = Graph(Child<RectTransform>(prefab, "Lines").gameObject);
-            for (int i = 0; i < 8; i++) Series(lines, "Direction" + (i + 1));
-            WMG_Axis_Graph points = Graph(Child<RectTransform>(prefab, "Points").gameObject);
-            Set(graph, "_lineGraph", lines);
-            Set(graph, "_pointsGraph", points);
-            Set(graph, "_limitsPointsPassSeries", Series(points, "Pass"));
-            Set(graph, "_limitsPointsFailSeries", Series(points, "Fail"));
+            WireLimitsGraph(graph);
             return prefab;
         }
 
-        private static WMG_Axis_Graph Graph(GameObject go)
-        {
-            WMG_Axis_Graph graph = go.AddComponent<WMG_Axis_Graph>();
-            graph.xAxis.AxisMinValue = -10f;
-            graph.xAxis.AxisMaxValue = 10f;
-            graph.yAxis.AxisMinValue = -10f;
-            graph.yAxis.AxisMaxValue = 10f;
-            return graph;
-        }
 
-        private static WMG_Series Series(WMG_Axis_Graph graph, string name)
-        {
-            WMG_Series series = Child<WMG_Series>(graph.gameObject, name);
-            graph.lineSeries.Add(series.gameObject);
-            return series;
-        }
 
         /// <summary>Presses the export button and waits for the indicator to go, i.e. the export to end.</summary>
         private static void Export(Button export)

@@ -340,8 +340,7 @@ namespace Tests
                 Set(element, "_" + char.ToLowerInvariant(condition[0]) + condition.Substring(1) + "Data", data);
 
                 StabilometryGraph graph = Child<StabilometryGraph>(block, "Graph");
-                WMG_Axis_Graph axes = Axes(graph.gameObject);
-                Set(graph, "_series", new[] { Series(axes, "Path"), Series(axes, "Ellipse") });
+                WireStabilometryGraph(graph);
                 Set(element, "_" + char.ToLowerInvariant(condition[0]) + condition.Substring(1) + "Graph", graph);
             }
             Set(element, "_navigationArrows", Arrows(detail, element.DestroyObject));
@@ -362,35 +361,14 @@ namespace Tests
             Set(images, "_data", new[] { data });
 
             LimitsOfStabilityGraph graph = Child<LimitsOfStabilityGraph>(detail, "Graph");
-            WMG_Axis_Graph lines = Axes(Child<RectTransform>(graph.gameObject, "Lines").gameObject);
-            for (int i = 1; i <= 8; i++) Series(lines, "Direction" + i);
-            WMG_Axis_Graph points = Axes(Child<RectTransform>(graph.gameObject, "Points").gameObject);
-            Set(graph, "_lineGraph", lines);
-            Set(graph, "_pointsGraph", points);
-            Set(graph, "_limitsPointsPassSeries", Series(points, "Pass"));
-            Set(graph, "_limitsPointsFailSeries", Series(points, "Fail"));
+            WireLimitsGraph(graph);
             Set(images, "_graphs", new[] { graph });
 
             Set(images, "_navigationArrows", Arrows(detail, images.DestroyObject));
             return detail;
         }
 
-        private static WMG_Axis_Graph Axes(GameObject go)
-        {
-            WMG_Axis_Graph graph = go.AddComponent<WMG_Axis_Graph>();
-            graph.xAxis.AxisMinValue = -10f;
-            graph.xAxis.AxisMaxValue = 10f;
-            graph.yAxis.AxisMinValue = -10f;
-            graph.yAxis.AxisMaxValue = 10f;
-            return graph;
-        }
 
-        private static WMG_Series Series(WMG_Axis_Graph graph, string name)
-        {
-            WMG_Series series = Child<WMG_Series>(graph.gameObject, name);
-            graph.lineSeries.Add(series.gameObject);
-            return series;
-        }
 
         private static GameObject TherapyAnalysisScreen()
         {

@@ -58,6 +58,28 @@ namespace Control
         }
 
 
+        /// <summary>
+        /// The image list of an image type setting, 0 Food to 5 Sports; Food for a value outside them.
+        /// </summary>
+        public List<string> GetImageNames(int imageType)
+        {
+            switch (imageType)
+            {
+                case 1:
+                    return PlacesImages;
+                case 2:
+                    return MachineImages;
+                case 3:
+                    return NatureImages;
+                case 4:
+                    return PeopleImages;
+                case 5:
+                    return SportsImages;
+                default:
+                    return FoodImages;
+            }
+        }
+
         void PerparImages ()
         {
             // Numbered from 1 with a literal "0" prefix. For example, i = 5 gives "Food_05" and i

@@ -79,7 +79,7 @@ namespace Games.Lights
 
         private void CutPicture()
         {
-            List<string> pictures = GetPictureNames(_lightsMain.setting2);
+            List<string> pictures = LocationPointer.resourceLoader.GetImageNames(_lightsMain.setting2);
             string pictureName = pictures[Random.Range(0, pictures.Count)];
             Texture2D picture = Resources.Load<Texture2D>(pictureName);
             if (picture == null)
@@ -107,30 +107,6 @@ namespace Games.Lights
 
             _order = EllevikMathf.NonRepeatingRandomGenerator(_segments.Count, _segments.Count);
             _shown = 0;
-        }
-
-        /// <summary>
-        /// Image types 0 to 5 follow ResourceLoader's lists: food, places, machines, nature, people,
-        /// sports.
-        /// </summary>
-        private static List<string> GetPictureNames(int imageType)
-        {
-            ResourceLoader resources = LocationPointer.resourceLoader;
-            switch (imageType)
-            {
-                case 1:
-                    return resources.PlacesImages;
-                case 2:
-                    return resources.MachineImages;
-                case 3:
-                    return resources.NatureImages;
-                case 4:
-                    return resources.PeopleImages;
-                case 5:
-                    return resources.SportsImages;
-                default:
-                    return resources.FoodImages;
-            }
         }
     }
 }

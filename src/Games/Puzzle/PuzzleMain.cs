@@ -47,7 +47,7 @@ namespace Games.Puzzle
             difficulty = LocationPointer.scenarioLoader.GetCurrentDifficulty();
             setting2 = LocationPointer.scenarioLoader.GetCurrentSetting2();
 
-            _pictureNames = GetPictureNames(setting2);
+            _pictureNames = LocationPointer.resourceLoader.GetImageNames(setting2);
             _cursorStart = _cursor.position;
 
             _answerScales = new Vector3[_answers.Length];
@@ -112,30 +112,6 @@ namespace Games.Puzzle
                 _answers[i].transform.localScale = _answerScales[i];
                 _answers[i].setIndex(pictures[i]);
                 _answerPictures[i].sprite = Resources.Load<Sprite>(_pictureNames[pictures[i]]);
-            }
-        }
-
-        /// <summary>
-        /// The image lists of ResourceLoader in the order of the image type setting (0 Food to 5
-        /// Sports); Food also for a value outside them.
-        /// </summary>
-        private static List<string> GetPictureNames(int imageType)
-        {
-            ResourceLoader resources = LocationPointer.resourceLoader;
-            switch (imageType)
-            {
-                case 1:
-                    return resources.PlacesImages;
-                case 2:
-                    return resources.MachineImages;
-                case 3:
-                    return resources.NatureImages;
-                case 4:
-                    return resources.PeopleImages;
-                case 5:
-                    return resources.SportsImages;
-                default:
-                    return resources.FoodImages;
             }
         }
     }
