@@ -122,7 +122,7 @@ public class ThLabyrinth_Main : MonoBehaviour
     }
 
     public void click_back(){   //return to menu on button click
-            SceneManager.LoadScene("SceneMenu");
+            SceneManager.LoadScene(Control.SceneNames.MainMenu);
     }
 
     /// <summary>

@@ -179,6 +179,9 @@ namespace Tests
             Input.ReleaseKey(KeyCode.LeftAlt);
             Engine.Step();
             UpdateScreen screen = GameObject.Find("SceneTest").GetComponent<UpdateScreen>();
+            Camera menuCamera = LocationPointer.menuController.transform.Find("MenuCamera").GetComponent<Camera>();
+            Assert.Null(Screen("StartMenu"));
+            Assert.False(menuCamera.enabled);
 
             Send(new BoardSample { angleX = 1.5f, angleY = -2.25f, loads = new[] { 120f, 160f, 140f, 180f } });
             Assert.True(Engine.RunUntil(() => screen.FS_Text.text == "200.00 N", 2f));
@@ -198,6 +201,7 @@ namespace Tests
             screen.BackButton.onClick.Invoke();
             Assert.True(Engine.RunUntil(() => Screen("StartMenu") != null && GameObject.Find("SceneTest") == null, 2f));
             Assert.Equal(SceneNames.MainMenu, SceneManager.GetActiveScene().name);
+            Assert.True(menuCamera.enabled);
         }
 
         /// <summary>The range-of-motion panel: two setters, the square with its cursor, and the centre button.</summary>

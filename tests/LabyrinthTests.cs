@@ -194,6 +194,9 @@ namespace Tests
             Touch(_start.position);
             Assert.True(Walls() > 0);
             Assert.True(_mid.localScale.x > 0f);
+
+            GameObject.Find("Back").GetComponent<Button>().onClick.Invoke();
+            Assert.True(Engine.RunUntil(() => Screen("StartMenu") != null && GameObject.Find("Hand") == null, 2f));
         }
     }
 }

@@ -265,6 +265,11 @@ namespace Tests
             Assert.Equal("Ana Novak", LocationPointer.currentPatient.nameSurname);
             Assert.True(Engine.RunUntil(() => LocationPointer.currentPatient.therapySessionNumber == 2 && LocationPointer.currentPatient.assessmentSessionNumber == 1, 5f));
             Assert.True(Shown<Button>("Main", "Reports").interactable);
+            // Initialize goes on to Main again, as InitializationMaster does.
+            Menu(MenusList.Initialization);
+            LocationPointer.menuController.ButtonNextMenu(MenusList.Initialization);
+            LocationPointer.menuController.ButtonNextMenu(MenusList.Main);
+            Engine.Step();
 
             Shown<Button>("Main", "ChangePatient").onClick.Invoke();
             Engine.Step();

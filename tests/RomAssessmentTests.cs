@@ -194,6 +194,7 @@ namespace Tests
             Assert.False(RunnerPart<Transform>("Board").gameObject.activeSelf);
             Assert.False(RunnerPart<Transform>("Visualiser").gameObject.activeSelf);
             Assert.True(SaveButton.interactable);
+            Save();
         }
 
         [Fact]

@@ -79,6 +79,15 @@ namespace Tests
             Engine.Step();
             Assert.True(discarded);
             Assert.Null(Screen("DiscardRetryPopup"));
+
+            // Logout from the Logout/Retry popup shows the start screen with no clinician card left.
+            Show<ClinicianOverview>("ClinicianOverview");
+            LocationPointer.connectionTimeoutHandler.GetNumberOfTherapySessions(r => reply = r, "1", parent);
+            Assert.True(Engine.RunUntil(() => Screen("LogoutRetryPopup") != null, 15f));
+            Screen("LogoutRetryPopup").transform.Find("Logout").GetComponent<Button>().onClick.Invoke();
+            Engine.Step();
+            Assert.NotNull(Screen("StartMenu"));
+            Assert.Null(GameObject.Find("ClinicianOverview"));
         }
     }
 

@@ -140,11 +140,11 @@ namespace Assessments
         {
             if (_payload == null || DBManager.IsOfflineModeActive)
             {
-                ExitAssessment(type);
+                ExitAssessment();
                 return;
             }
 
-            LocationPointer.connectionTimeoutHandler.CreateAssessmentSession(() => ExitAssessment(type),
+            LocationPointer.connectionTimeoutHandler.CreateAssessmentSession(ExitAssessment,
                 LocationPointer.currentPatient.id, DBManager.institutionID, DBManager.clinicianID,
                 currentAssessment.GetAssessmentID(),
                 _sessionStart.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture),
@@ -250,11 +250,11 @@ namespace Assessments
         }
 
         /// <summary>
-        /// The scene was loaded additively over the menu, whose camera was turned off.
+        /// The scene this UI is in was loaded additively over the menu, whose camera was turned off.
         /// </summary>
-        private void ExitAssessment(AssessmentType type)
+        private void ExitAssessment()
         {
-            SceneManager.UnloadSceneAsync(ScenarioInformation.GetAssessmentSceneName(type));
+            SceneManager.UnloadSceneAsync(gameObject.scene);
             LocationPointer.menuController.EnableCamera(true);
         }
 

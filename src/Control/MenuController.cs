@@ -38,21 +38,35 @@ namespace Control
         }
 
         /// <summary>
-        /// Loading the menu scene starts again from the start screen.
+        /// Loading the menu scene starts again from the start screen; loading another scene alone
+        /// (as SceneTest) leaves no menu screen shown.
         /// </summary>
         private void OnSceneLoaded(Scene scene, LoadSceneMode mode)
         {
-            if (scene.name == SceneNames.MainMenu && mode == LoadSceneMode.Single)
+            if (mode != LoadSceneMode.Single) return;
+            _history.Clear();
+            bool menuScene = scene.name == SceneNames.MainMenu;
+            EnableCamera(menuScene);
+            if (menuScene)
             {
-                _history.Clear();
                 ShowMenu(MenusList.Start);
+            }
+            else if (_currentInstance != null)
+            {
+                Destroy(_currentInstance);
+                _currentInstance = null;
             }
         }
 
         public void ButtonNextMenu(MenusList menu)
         {
-            // Showing the current menu again (as after a game) only renews it.
-            if (_currentInstance != null && menu != _currentMenu)
+            // Going on to a screen that is on the way back goes back to it. Showing the current
+            // menu again (as after a game) only renews it.
+            if (_history.Contains(menu))
+            {
+                while (_history.Pop() != menu) { }
+            }
+            else if (_currentInstance != null && menu != _currentMenu)
             {
                 _history.Push(_currentMenu);
             }
@@ -68,6 +82,10 @@ namespace Control
             if (logOut)
             {
                 DBManager.LogOut();
+                foreach (ClinicianOverview overview in menuParent.GetComponentsInChildren<ClinicianOverview>())
+                {
+                    Destroy(overview.gameObject);
+                }
                 _history.Clear();
                 ShowMenu(MenusList.Start);
                 return;

@@ -51,7 +51,6 @@ namespace Backend
                 ["authenticate_clinician"] = AuthenticateClinician,
                 ["does_clinician_exist"] = DoesClinicianExist,
                 ["create_clinician"] = CreateClinician,
-                ["list_program_templates"] = ListProgramTemplates,
                 ["create_patient"] = CreatePatient,
                 ["update_patient"] = UpdatePatient,
                 ["delete_patient"] = DeletePatient,
@@ -378,12 +377,6 @@ namespace Backend
         #endregion
 
         #region Programmes
-
-        /// <summary>No programme templates exist: nothing in the app creates them.</summary>
-        private string ListProgramTemplates(Form f)
-        {
-            return "";
-        }
 
         private string ListPatientPrograms(Form f)
         {

@@ -82,11 +82,6 @@ namespace Games.Lights
             List<string> pictures = LocationPointer.resourceLoader.GetImageNames(_lightsMain.setting2);
             string pictureName = pictures[Random.Range(0, pictures.Count)];
             Texture2D picture = Resources.Load<Texture2D>(pictureName);
-            if (picture == null)
-            {
-                // A missing picture is a blank one with its name, one pixel per slice.
-                picture = new Texture2D(_columns, rows) { name = pictureName };
-            }
 
             float sliceWidth = picture.width / (float)_columns;
             float sliceHeight = picture.height / (float)rows;
