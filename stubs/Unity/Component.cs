@@ -26,13 +26,7 @@ namespace UnityEngine
             set => gameObjectInternal.tag = value;
         }
 
-        public bool CompareTag(string tag) => gameObjectInternal.tag == tag;
-
         public T GetComponent<T>() => gameObjectInternal.GetComponent<T>();
-
-        public Component GetComponent(Type type) => gameObjectInternal.GetComponent(type);
-
-        public T[] GetComponents<T>() => gameObjectInternal.GetComponents<T>();
 
         public T GetComponentInChildren<T>(bool includeInactive = false) => gameObjectInternal.GetComponentInChildren<T>(includeInactive);
 
@@ -85,10 +79,6 @@ namespace UnityEngine
             }
             return StartCoroutine((IEnumerator)method.Invoke(this, null));
         }
-
-        public void StopCoroutine(Coroutine routine) => Coroutines.Stop(this, routine);
-
-        public void StopCoroutine(IEnumerator routine) => Coroutines.Stop(this, routine);
 
         public void StopAllCoroutines() => Coroutines.StopAll(this);
 

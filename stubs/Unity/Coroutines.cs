@@ -1,6 +1,6 @@
 // Stand-in for Unity's coroutines and yield instructions. StartCoroutine runs the routine up to its
 // first yield at once; the player loop resumes it when what it yielded is over: null (next frame),
-// WaitForSeconds (game time), WaitForSecondsRealtime, WaitUntil, WaitWhile, WaitForEndOfFrame,
+// WaitForSeconds (game time), WaitForSecondsRealtime, WaitUntil, WaitForEndOfFrame,
 // WaitForFixedUpdate, a nested IEnumerator or Coroutine, or an AsyncOperation.
 using System;
 using System.Collections;
@@ -54,40 +54,16 @@ namespace UnityEngine
         public override bool keepWaiting => !_predicate();
     }
 
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        private readonly Func<bool> _predicate;
-        public WaitWhile(Func<bool> predicate) { _predicate = predicate; }
-        public override bool keepWaiting => _predicate();
-    }
-
     /// <summary>A scene load or unload, or (in Networking) a web request; done when its work has finished.</summary>
     public class AsyncOperation : YieldInstruction
     {
         private bool _done;
-        private Action<AsyncOperation> _completed;
 
         public virtual bool isDone => _done;
-        public float progress => isDone ? 1f : 0f;
-        public bool allowSceneActivation { get; set; } = true;
-        public int priority { get; set; }
-
-        public event Action<AsyncOperation> completed
-        {
-            add
-            {
-                if (isDone) value(this);
-                else _completed += value;
-            }
-            remove => _completed -= value;
-        }
 
         internal void Complete()
         {
             _done = true;
-            Action<AsyncOperation> callbacks = _completed;
-            _completed = null;
-            callbacks?.Invoke(this);
         }
     }
 
@@ -96,7 +72,6 @@ namespace UnityEngine
         internal enum Wait { NextFrame, Seconds, EndOfFrame, FixedUpdate, Custom, Async, Routine }
 
         internal readonly MonoBehaviour owner;
-        internal readonly IEnumerator routine;
         internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         internal Wait wait;
         internal object waitOn;
@@ -107,7 +82,6 @@ namespace UnityEngine
         internal Coroutine(MonoBehaviour owner, IEnumerator routine)
         {
             this.owner = owner;
-            this.routine = routine;
             stack.Push(routine);
         }
     }
@@ -124,19 +98,6 @@ namespace UnityEngine
             Running.Add(co);
             Advance(co);
             return co;
-        }
-
-        internal static void Stop(MonoBehaviour owner, Coroutine co)
-        {
-            if (co != null && co.owner == owner) co.done = true;
-        }
-
-        internal static void Stop(MonoBehaviour owner, IEnumerator routine)
-        {
-            foreach (Coroutine co in Running)
-            {
-                if (co.owner == owner && co.routine == routine) co.done = true;
-            }
         }
 
         internal static void StopAll(MonoBehaviour owner)

@@ -7,7 +7,6 @@ namespace UnityEngine
     public enum LogType
     {
         Error = 0,
-        Assert = 1,
         Warning = 2,
         Log = 3,
         Exception = 4
@@ -21,11 +20,7 @@ namespace UnityEngine
 
         public static void Log(object message) => Write(LogType.Log, message);
 
-        public static void Log(object message, Object context) => Write(LogType.Log, message);
-
         public static void LogWarning(object message) => Write(LogType.Warning, message);
-
-        public static void LogWarning(object message, Object context) => Write(LogType.Warning, message);
 
         public static void LogError(object message) => Write(LogType.Error, message);
 

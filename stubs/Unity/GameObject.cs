@@ -14,8 +14,6 @@ namespace UnityEngine
         internal bool isPrefab;
         private Transform _transform;
 
-        public GameObject() : this("New Game Object") { }
-
         public GameObject(string name) : this(name, Array.Empty<Type>()) { }
 
         public GameObject(string name, params Type[] components)
@@ -70,8 +68,6 @@ namespace UnityEngine
             if (!wasActive && isActive) Engine.Activate(this);
             else if (wasActive && !isActive) Engine.Deactivate(this);
         }
-
-        public bool CompareTag(string tag) => this.tag == tag;
 
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
 

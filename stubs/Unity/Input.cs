@@ -7,7 +7,6 @@ namespace UnityEngine
 {
     public enum KeyCode
     {
-        None = 0,
         Return = 13,
         Escape = 27,
         Space = 32,
@@ -25,7 +24,6 @@ namespace UnityEngine
     {
         private static readonly HashSet<KeyCode> Held = new HashSet<KeyCode>();
         private static readonly HashSet<KeyCode> Down = new HashSet<KeyCode>();
-        private static readonly HashSet<KeyCode> Up = new HashSet<KeyCode>();
         private static readonly HashSet<KeyCode> QueuedDown = new HashSet<KeyCode>();
         private static readonly HashSet<KeyCode> QueuedUp = new HashSet<KeyCode>();
         private static readonly HashSet<KeyCode> PressedOnce = new HashSet<KeyCode>();
@@ -36,8 +34,6 @@ namespace UnityEngine
         public static bool GetKey(KeyCode key) => Held.Contains(key) || Down.Contains(key);
 
         public static bool GetKeyDown(KeyCode key) => Down.Contains(key);
-
-        public static bool GetKeyUp(KeyCode key) => Up.Contains(key);
 
         public static bool GetKeyDown(string name) => GetKeyDown(KeyFromName(name));
 
@@ -75,7 +71,6 @@ namespace UnityEngine
         internal static void BeginFrame()
         {
             foreach (KeyCode key in QueuedDown) Down.Add(key);
-            foreach (KeyCode key in QueuedUp) Up.Add(key);
             Held.UnionWith(QueuedDown);
             Held.ExceptWith(QueuedUp);
             QueuedDown.Clear();
@@ -87,7 +82,6 @@ namespace UnityEngine
         internal static void EndFrame()
         {
             Down.Clear();
-            Up.Clear();
             MouseDown.Clear();
             foreach (KeyCode key in PressedOnce) QueuedUp.Add(key);
             PressedOnce.Clear();
@@ -97,7 +91,6 @@ namespace UnityEngine
         {
             Held.Clear();
             Down.Clear();
-            Up.Clear();
             QueuedDown.Clear();
             QueuedUp.Clear();
             PressedOnce.Clear();

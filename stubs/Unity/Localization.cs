@@ -169,9 +169,7 @@ namespace UnityEngine.Localization.Settings
 {
     public enum FallbackBehavior
     {
-        UseProjectSettings,
-        DontUseFallback,
-        UseFallback
+        UseProjectSettings
     }
 
     public static class LocalizationSettings

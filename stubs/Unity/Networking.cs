@@ -18,8 +18,6 @@ namespace UnityEngine
             if (value == null) throw new ArgumentNullException(nameof(value));
             fields.Add(new KeyValuePair<string, string>(fieldName, value));
         }
-
-        public void AddField(string fieldName, int i) => AddField(fieldName, i.ToString());
     }
 }
 
@@ -46,8 +44,7 @@ namespace UnityEngine.Networking
             InProgress,
             Success,
             ConnectionError,
-            ProtocolError,
-            DataProcessingError
+            ProtocolError
         }
 
         private static readonly HttpClient Client = new HttpClient { Timeout = Timeout.InfiniteTimeSpan };

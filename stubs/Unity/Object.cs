@@ -19,8 +19,6 @@ namespace UnityEngine
             set => _name = value ?? "";
         }
 
-        public int GetInstanceID() => _instanceId;
-
         internal static bool IsAlive(Object o) => !ReferenceEquals(o, null) && !o.destroyed;
 
         public static bool operator ==(Object x, Object y)
@@ -43,8 +41,6 @@ namespace UnityEngine
         public override int GetHashCode() => _instanceId;
 
         public override string ToString() => name + " (" + GetType().FullName + ")";
-
-        public static T Instantiate<T>(T original) where T : Object => (T)Cloner.Instantiate(original, null, false, null, null);
 
         public static T Instantiate<T>(T original, Transform parent) where T : Object => Instantiate(original, parent, false);
 
@@ -101,11 +97,7 @@ namespace UnityEngine
     public sealed class RequireComponent : Attribute
     {
         public Type m_Type0;
-        public Type m_Type1;
-        public Type m_Type2;
         public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
-        public RequireComponent(Type requiredComponent, Type requiredComponent2) : this(requiredComponent) { m_Type1 = requiredComponent2; }
-        public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3) : this(requiredComponent, requiredComponent2) { m_Type2 = requiredComponent3; }
     }
 
     [AttributeUsage(AttributeTargets.Class)]

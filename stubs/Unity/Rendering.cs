@@ -23,15 +23,11 @@ namespace UnityEngine
 
         public void SetTexture(string name, Texture value) => _textures[name] = value;
 
-        public Texture GetTexture(string name) => _textures.TryGetValue(name, out Texture t) ? t : null;
-
         public void SetTextureOffset(string name, Vector2 value) => _offsets[name] = value;
 
         public Vector2 GetTextureOffset(string name) => _offsets.TryGetValue(name, out Vector2 v) ? v : Vector2.zero;
 
         public void SetFloat(string name, float value) => _floats[name] = value;
-
-        public float GetFloat(string name) => _floats.TryGetValue(name, out float f) ? f : 0f;
 
         internal Material Copy()
         {
@@ -199,7 +195,6 @@ namespace UnityEngine
 
     public class Skybox : Behaviour
     {
-        public Material material { get; set; }
     }
 
     public class Animator : Behaviour
@@ -214,8 +209,6 @@ namespace UnityEngine
         public void ResetTrigger(string name) => _triggers.Remove(name);
 
         public void SetBool(string name, bool value) => _bools[name] = value;
-
-        public bool GetBool(string name) => _bools.TryGetValue(name, out bool value) && value;
     }
 
     public struct GradientColorKey

@@ -114,11 +114,6 @@ namespace UnityEngine.SceneManagement
 
         public string name => data?.name;
         public bool isLoaded => data != null && data.isLoaded;
-        public int handle => data?.handle ?? 0;
-        public bool IsValid() => data != null;
-
-        public static bool operator ==(Scene a, Scene b) => a.data == b.data;
-        public static bool operator !=(Scene a, Scene b) => a.data != b.data;
         public override bool Equals(object other) => other is Scene s && s.data == data;
         public override int GetHashCode() => data?.handle ?? 0;
     }

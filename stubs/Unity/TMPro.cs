@@ -24,15 +24,7 @@ namespace TMPro
         public enum ContentType
         {
             Standard,
-            Autocorrected,
-            IntegerNumber,
-            DecimalNumber,
-            Alphanumeric,
-            Name,
-            EmailAddress,
-            Password,
-            Pin,
-            Custom
+            Password
         }
 
         public class OnChangeEvent : UnityEvent<string> { }
@@ -63,8 +55,6 @@ namespace TMPro
     {
         public class OptionData
         {
-            public OptionData() { }
-
             public OptionData(string text) { this.text = text; }
 
             public string text { get; set; }

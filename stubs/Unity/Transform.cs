@@ -46,8 +46,6 @@ namespace UnityEngine
             return null;
         }
 
-        public void SetParent(Transform newParent) => SetParent(newParent, true);
-
         public void SetParent(Transform newParent, bool worldPositionStays)
         {
             if (newParent == parentInternal) return;
@@ -142,7 +140,7 @@ namespace UnityEngine
     /// <summary>Position, size and anchors of a UI element. No layout pass runs; values stay as set.</summary>
     public sealed class RectTransform : Transform
     {
-        public enum Axis { Horizontal = 0, Vertical = 1 }
+        public enum Axis { Horizontal = 0 }
 
         public Vector2 anchorMin { get; set; } = new Vector2(0.5f, 0.5f);
         public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);

@@ -16,8 +16,6 @@ namespace UnityEngine.Events
 
         public void AddListener(UnityAction call) => _listeners.Add(call);
 
-        public void RemoveListener(UnityAction call) => _listeners.Remove(call);
-
         public void RemoveAllListeners() => _listeners.Clear();
 
         public void Invoke()
@@ -31,8 +29,6 @@ namespace UnityEngine.Events
         private readonly List<UnityAction<T0>> _listeners = new List<UnityAction<T0>>();
 
         public void AddListener(UnityAction<T0> call) => _listeners.Add(call);
-
-        public void RemoveListener(UnityAction<T0> call) => _listeners.Remove(call);
 
         public void RemoveAllListeners() => _listeners.Clear();
 
@@ -85,10 +81,6 @@ namespace UnityEngine.UI
     public struct ColorBlock
     {
         public Color normalColor;
-        public Color highlightedColor;
-        public Color pressedColor;
-        public Color selectedColor;
-        public Color disabledColor;
         public float colorMultiplier;
         public float fadeDuration;
     }
@@ -209,7 +201,6 @@ namespace UnityEngine.UI
     public class ScrollRect : UIBehaviour
     {
         public float horizontalNormalizedPosition { get; set; }
-        public float verticalNormalizedPosition { get; set; } = 1f;
     }
 }
 
