@@ -60,8 +60,7 @@ public static class ButterworthFilter
             backward[i] = a0 * forward[i + 2] + a1 * forward[i + 3] + a2 * forward[i + 4] + b1 * backward[i + 1] + b2 * backward[i + 2];
         }
 
-        // The loop stops before lastIndex, so the last element keeps its input value.
-        for (int i = 0; i < lastIndex; i++)
+        for (int i = 0; i <= lastIndex; i++)
         {
             result[i] = backward[i];
         }

@@ -54,10 +54,11 @@ public class ThKnockdown_Main : MonoBehaviour
 
         // A spring-damper: stiffness 1000, damping 40. A cursor 0.1 behind its target with no
         // velocity gets a force of 100; at 2.5 units per second toward the target, the damping
-        // cancels it.
+        // cancels it. Forces added in Update build up until the next physics step, so each frame
+        // adds its share of the step.
         cursorRigid.AddForce(new Vector3(1000.0f * diff_x - 40.0f * cursorRigid.linearVelocity.x,
                                         0.0f,
-                                        1000.0f * diff_z - 40.0f * cursorRigid.linearVelocity.z));
+                                        1000.0f * diff_z - 40.0f * cursorRigid.linearVelocity.z) * (Time.deltaTime / Time.fixedDeltaTime));
 
         // The camera keeps its starting z offset and moves only by game_position_z, so resetting
         // that value also brings the camera back.

@@ -63,16 +63,19 @@ namespace Tests
         }
 
         [Fact]
-        public void TandemTurnsThePositionByFortyFiveDegrees()
+        public void TandemTurnsThePositionByFortyFiveDegreesAboutThePlateCentre()
         {
+            LocationPointer.movement.deviceMode = DeviceMode.Tandem;
+            _board.SetSamples(Sample(200f, 200f, 200f, 200f));
+            WaitForLoad(200f);
+            Assert.Equal(0f, LocationPointer.movement.centeredPosition.x, 4);
+            Assert.Equal(0f, LocationPointer.movement.normalizedPosition.y, 4);
+
             _board.SetSamples(Sample(100f, 300f, 100f, 300f));
             WaitForLoad(300f);
-            LocationPointer.movement.deviceMode = DeviceMode.Tandem;
-            Engine.Step();
-
-            float ml = 0.404f * 600f / 800f, ap = 0.404f * 400f / 800f, c = Mathf.Cos(Mathf.PI / 4f);
-            Assert.Equal(c * ml - c * ap - 0.202f, LocationPointer.movement.centeredPosition.x, 4);
-            Assert.Equal(c * ml + c * ap - 0.202f, LocationPointer.movement.centeredPosition.y, 4);
+            float ml = 0.404f * 600f / 800f - 0.202f, ap = 0.404f * 400f / 800f - 0.202f, c = Mathf.Cos(Mathf.PI / 4f);
+            Assert.Equal(c * ml - c * ap, LocationPointer.movement.centeredPosition.x, 4);
+            Assert.Equal(c * ml + c * ap, LocationPointer.movement.centeredPosition.y, 4);
         }
 
         [Fact]

@@ -100,6 +100,24 @@ namespace Tests
         }
 
         [Fact]
+        public void TheCursorSettlesOnItsTargetWhenAPhysicsStepSpansTwoFrames()
+        {
+            LoadKnockdown();
+            Time.fixedDeltaTime = 1f / 30f;
+            try
+            {
+                Input.SetAxis("Horizontal", 0.5f);
+                Engine.RunFor(1.5f);
+                Assert.Equal(0.5f, _cursor.position.x, 1);
+                Assert.Equal(_camera.position.z + 1f, _cursor.position.z, 1);
+            }
+            finally
+            {
+                Time.fixedDeltaTime = 0.02f;
+            }
+        }
+
+        [Fact]
         public void TheTriggerPassesPiecesThatAreNeitherObstaclesNorEnemies()
         {
             // Small[3] fills row 2 at columns 1 and 3 and row 12 at column 1 as plain pieces, and

@@ -115,6 +115,14 @@ namespace Tests
 
             Assert.Equal(3f, runner.assessmentData.results[0], 1);
             Assert.Equal(0f, runner.assessmentData.results[1], 1);
+
+            // On the results screen the start key starts nothing, so a click leaves the results.
+            Input.PressKey(KeyCode.KeypadEnter);
+            Engine.RunFor(0.1f);
+            Lean(0.12f, 0.03f);
+            Input.PressMouseButton(0);
+            Engine.RunFor(0.2f);
+            Assert.Equal(3f, runner.assessmentData.results[0], 1);
         }
 
         #endregion
@@ -208,6 +216,12 @@ namespace Tests
             Tilt(5f, 2f);
             Click(RunnerPart<Button>("Stop"));
             WaitForResults(1f);
+            Assert.Equal(new[] { 0f, 5f, 0f, 2f }, runner.assessmentData.results);
+            Input.PressKey(KeyCode.Alpha1);
+            Engine.RunFor(0.1f);
+            Tilt(8f, 2f);
+            Input.PressMouseButton(0);
+            Engine.RunFor(0.2f);
             Assert.Equal(new[] { 0f, 5f, 0f, 2f }, runner.assessmentData.results);
 
             Click(RepeatButton);

@@ -262,6 +262,7 @@ namespace Assessments
             _resultsShowed = false;
 
             _pointInProgress = false;
+            _stayOnCenterActive = false;
 
             _pointReached = false;
 

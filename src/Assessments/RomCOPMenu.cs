@@ -150,7 +150,7 @@ namespace Assessments
         private void ProcessKeys() {
             if (Input.GetKeyDown(KeyCode.KeypadEnter) || Input.GetKeyDown(KeyCode.Alpha1))
             {
-                if (_startButton.interactable) {
+                if (_startButton.interactable && _startButton.gameObject.activeSelf) {
                     ClickStart();
                 }
             }

@@ -305,7 +305,7 @@ namespace Assessments
             posX = ButterworthFilter.FilterData(posX, SampleTime, 3);
             posY = ButterworthFilter.FilterData(posY, SampleTime, 3);
 
-            for (int j = 0; j < posX.Length - 2; j++)
+            for (int j = 0; j < posX.Length - 1; j++)
             {
                 float distanceBetweenPoints = Mathf.Sqrt((posX[j + 1] - posX[j]) * (posX[j + 1] - posX[j]) + (posY[j + 1] - posY[j]) * (posY[j + 1] - posY[j]));
                 distance += distanceBetweenPoints;

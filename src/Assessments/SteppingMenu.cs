@@ -81,8 +81,10 @@ namespace Assessments
                     _testTime = _testDuration;
                     StopTest();
                 }
-
-                SteppingDetection();
+                else
+                {
+                    SteppingDetection();
+                }
             }
 
             ProcessKeys();

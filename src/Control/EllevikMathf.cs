@@ -229,7 +229,7 @@ namespace Control
                 int rand;
                 for(int i = (maxNumber - 1); i >= 0; i--)
                 {
-                    rand = Mathf.RoundToInt(Random.Range(0f, 1f) * i);
+                    rand = Random.Range(0, i + 1);
                     numbers[j] = arrayheper[rand];
                     arrayheper[rand] = arrayheper[i];
                     j++;

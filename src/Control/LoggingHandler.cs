@@ -112,11 +112,12 @@ namespace Control
         {
             _assessment = type;
 
-            // index is reset before loggingRunning is set, so the thread starts writing at slot 0.
+            // index and tickInit are reset before loggingRunning is set, so the thread starts
+            // writing at slot 0 with times from now.
             index = 0;
             LoggingC.lastSample = 0;
-            LoggingC.loggingRunning = true;
             tickInit = DateTime.Now.Ticks;
+            LoggingC.loggingRunning = true;
         }
 
         public void BeginLimitsOfStability()

@@ -300,12 +300,13 @@ namespace Control
             // the centred position is zero.
             porcentajeAP = SizeX * (values[0, 1] + values[1, 1]) / tempValue;
 
-            // 45 degrees in radians, used to rotate the CoP axes for tandem stance. For ML 0.3 and
-            // AP 0.1: late = 0.7071 * 0.2 = 0.141, ante = 0.7071 * 0.4 = 0.283.
+            // 45 degrees in radians, used to rotate the CoP axes about the plate centre for tandem
+            // stance, so equal loads stay at the centre. For ML 0.3 and AP 0.1: late = 0.202 +
+            // 0.7071 * 0.2 = 0.343, ante = 0.202 + 0.7071 * -0.004 = 0.199.
             const float offsetd = 45 * (Mathf.PI / 180);
             //Calculo de TandemStance a partir de la transformada de CoP
-            lateNormal = Mathf.Cos(offsetd) * porcentajeML - Mathf.Sin(offsetd) * porcentajeAP;
-            anteNormal = Mathf.Sin(offsetd) * porcentajeML + Mathf.Cos(offsetd) * porcentajeAP;
+            lateNormal = Mathf.Cos(offsetd) * (porcentajeML - SizeY / 2) - Mathf.Sin(offsetd) * (porcentajeAP - SizeX / 2) + SizeY / 2;
+            anteNormal = Mathf.Sin(offsetd) * (porcentajeML - SizeY / 2) + Mathf.Cos(offsetd) * (porcentajeAP - SizeX / 2) + SizeX / 2;
 
             // Keeps the offset-corrected plate values, or the tiny fill values, for the Symmetry
             // log in LoggingHandler.

@@ -110,7 +110,7 @@ namespace Games.Lights
 				yield return new WaitForFixedUpdate();
             }
 
-			transform.position = new Vector3(transform.position.x, 0.3f, transform.position.z);
+			transform.position = new Vector3(transform.position.x, -0.3f, transform.position.z);
 
 			while (transform.position.y < 0f)
 			{

@@ -177,13 +177,15 @@ namespace Games.Racer
         }
 
         /// <summary>
-        /// Turns off the lights and rain that stages 2 and 3 may have switched on, so each stage
-        /// starts without them.
+        /// Turns off the lights and rain and restores the daylight that stages 2 and 3 may have
+        /// changed, so each stage starts without them.
         /// </summary>
         void ChangeLevel()
         {
             Carlights.SetActive(false);
             Rain.SetActive(false);
+            Sun.GetComponent<Light>().color = new Color(1f, 1f, 1f, 1f);
+            SkyboxMat.SetColor("_Tint", new Color(.5f, .5f, .5f, 1f));
         }
     }
 }
