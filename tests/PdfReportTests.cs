@@ -378,6 +378,23 @@ namespace Tests
         }
 
         [Fact]
+        public void ALimitsOfStabilitySessionWithoutRawTrialsGetsNoGraphAndTheReportIsStillWritten()
+        {
+            StoreLimitsOfStability(new DateTime(2024, 3, 4, 11, 0, 0), 2, 0.9f);
+            backend.Data.AssessmentSessions.Single().RawJson = JsonConvert.SerializeObject(new LoSRawDataPayload { limitsSessions = new List<LoSRawDataPayloadElement>() });
+            Button export = ShowReports();
+            Engine.Step();
+
+            Export(export);
+
+            string pdf = Pdf(DesktopReport);
+            Assert.Equal(2, Shown(pdf, "Limits of Stability"));
+            // No therapy and no limits of stability image.
+            Assert.Equal(2, Shown(pdf, "Graph not available"));
+            Assert.False(export.transform.parent.Find("ChartCapture").Find("CaptureCanvas").gameObject.activeSelf);
+        }
+
+        [Fact]
         public void WithoutTheChartCaptureNoReportIsWrittenAndTheIndicatorGoes()
         {
             Button export = ShowReports(withChartCapture: false);

@@ -366,9 +366,9 @@ namespace Main.Reporting
 
             yield return new WaitUntil(() => apiCallComplete);
 
-            // Both the summary and the raw payload are needed to draw the graph; if either is
-            // missing, the caller gets null instead of an image.
-            if (dataPayload == null || rawDataPayload == null)
+            // Both the summary and the raw payload, each with a limits session, are needed to draw
+            // the graph; if either is missing or empty, the caller gets null instead of an image.
+            if (dataPayload == null || rawDataPayload == null || dataPayload.limitsSessions.Count == 0 || rawDataPayload.limitsSessions.Count == 0)
             {
                 Debug.LogWarning("Error retrieving Los Payload: dataPayload: <" + dataPayload + ">, rawDataPayload: <" + rawDataPayload + ">");
                 onComplete?.Invoke(null);
@@ -424,8 +424,8 @@ namespace Main.Reporting
             chartCaptureCanvasGO?.SetActive(true);
             yield return null;  // Allow one frame for canvas activation
 
-            // Only the first session of each payload is drawn; this throws if either
-            // limitsSessions is empty.
+            // Only the first session of each payload is drawn; the caller passes only payloads
+            // that hold one.
             displayGraph.FillDataInstantly(dataPayload.limitsSessions[0], rawDataPayload.limitsSessions[0]);
             // give animation some time...
             yield return new WaitForEndOfFrame();
