@@ -337,14 +337,14 @@ namespace Tests
         [Fact]
         public void EditShowsTheStoredPatientAndStoresTheChange()
         {
-            StoredPatient stored = AddPatient("Ana", "Novak", "1990-01-31");
+            StoredPatient stored = AddPatient("Ana", "De Souza", "1990-01-31");
             Select(stored);
             EditPatientScreen();
             Menu(MenusList.Patients);
             Open(MenusList.EditPatient);
 
             EditPatient form = Screen("EditPatient").GetComponent<EditPatient>();
-            Assert.Equal(("Ana", "Novak", "165", "Uses a cane"), (form.nameField.text, form.surnameField.text, form.heightField.text, form.notesField.text));
+            Assert.Equal(("Ana", "De Souza", "165", "Uses a cane"), (form.nameField.text, form.surnameField.text, form.heightField.text, form.notesField.text));
             Assert.Equal((1, 2), (form.genderDropdown.value, form.injuryDropdown.value));
             Assert.Equal(new DateTime(1990, 1, 31), form.dateField.GetSelectedDateTime());
 
@@ -352,7 +352,7 @@ namespace Tests
             form.injuryDropdown.value = 4;
             Shown<Button>("EditPatient", "Save").onClick.Invoke();
             Assert.True(Engine.RunUntil(() => Screen("Patients") != null, 5f));
-            Assert.Equal(("Ana", "Novak", "1990-01-31", "Female", "168", "Spinal cord injury (SCI)", "Uses a cane"),
+            Assert.Equal(("Ana", "De Souza", "1990-01-31", "Female", "168", "Spinal cord injury (SCI)", "Uses a cane"),
                 (stored.Name, stored.Surname, stored.Date, stored.Gender, stored.Height, stored.Injury, stored.Notes));
         }
 

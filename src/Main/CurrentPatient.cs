@@ -8,6 +8,8 @@ namespace Main
     {
         [NonSerialized] public string id;
         [NonSerialized] public string nameSurname;
+        [NonSerialized] public string firstName;
+        [NonSerialized] public string surname;
         [NonSerialized] public string dateOfBirthRaw;
         [NonSerialized] public string dateOfBirth;
         [NonSerialized] public string gender;
@@ -31,6 +33,8 @@ namespace Main
         {
             this.id = currentPatient.id;
             this.nameSurname = currentPatient.name + " " + currentPatient.surname;
+            this.firstName = currentPatient.name;
+            this.surname = currentPatient.surname;
             dateOfBirthRaw = currentPatient.date;
             // Expects "yyyy-MM-dd": "1985-03-07" becomes "07 Mar 1985". Fewer than three parts
             // throws. An unknown month is kept without spaces, so "2000-13-01" becomes "01132000".
@@ -64,6 +68,8 @@ namespace Main
         {
             this.id = "";
             this.nameSurname = "";
+            this.firstName = "";
+            this.surname = "";
             this.dateOfBirthRaw = "";
             this.dateOfBirth = "";
             this.gender = "";

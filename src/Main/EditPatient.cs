@@ -1,6 +1,5 @@
 using Control;
 using System.Collections;
-using System.Linq;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Localization;
@@ -23,21 +22,9 @@ namespace Main {
 
         private void Start()
         {
-            string nameComplete = LocationPointer.currentPatient.nameSurname;
-            // The last space-separated word becomes the surname and the rest the name. "Ana Maria
-            // Lopez" gives "Ana Maria" / "Lopez", while a stored surname "De Souza" with name
-            // "Ana" reloads as "Ana De" / "Souza".
-            string[] nameSplit = nameComplete.Split(' ');
-            if (nameSplit.Length > 1)
-            {
-                surnameField.text = nameSplit[nameSplit.Length - 1];
-                nameField.text = string.Join(" ", nameSplit.Take(nameSplit.Length - 1).ToArray());
-            }
-            else
-            {
-                nameField.text = nameComplete;
-                surnameField.text = "";
-            }
+            // The name and surname are filled as stored, so a surname "De Souza" stays whole.
+            nameField.text = LocationPointer.currentPatient.firstName;
+            surnameField.text = LocationPointer.currentPatient.surname;
             // The date is set at end of frame, after the rest of Start has filled the form.
             StartCoroutine(InitializeDateDropdownAfterDelay());
             // Indices must match the dropdown option order. An unknown gender leaves the dropdown
