@@ -836,6 +836,16 @@ namespace Tests
             AssertNoExceptions();
         }
 
+        [Fact]
+        public void AverageTimeKeepsTheFractionAndIsNaNForAModeWithoutSessions()
+        {
+            TherapyAnalysisElement fog = new TherapyAnalysisElement(TherapyScenarios.Fog);
+            fog.AddElement(new SessionResult { timePlayed = 120, mivanixMode = 2 });
+            fog.AddElement(new SessionResult { timePlayed = 125, mivanixMode = 2 });
+            Assert.Equal(122.5f, fog.GetAverageTime(DeviceMode.Tilt));
+            Assert.True(float.IsNaN(fog.GetAverageTime(DeviceMode.Force)));
+        }
+
         #endregion
     }
 }

@@ -150,9 +150,9 @@ namespace Main
                     list = tiltResults;
                     break;
             }
-            // Integer division truncates before the float result: 125 s over 2 sessions gives 62.
-            // A mode with no sessions throws DivideByZeroException.
-            return (GetTotalPlayedTime(deviceMode) / list.Count);
+            // 125 s over 2 sessions gives 62.5. A mode with no sessions gives 0/0 in float, which
+            // is NaN.
+            return (float)GetTotalPlayedTime(deviceMode) / (float)list.Count;
         }
 
         //Returns the total number of sessions for a specific mode.
