@@ -244,6 +244,8 @@ namespace Tests
             viewport.sizeDelta = new Vector2(900f, 400f);
             Chart content = NewChart(viewport.gameObject, "Content");
             Child<ChartPointerHandler>(content.gameObject, "Pointer");
+            // Hides the DataRect that the chart's first child (the pointer here) gets once drawn.
+            Set(content.GetComponent<PostChartGeneration>(), "_enableDataRectDeactivation", true);
             Chart grid = NewChart(c, "Grid");
             Child<RectTransform>(Child<RectTransform>(grid.gameObject, "Area").gameObject, "Background");
             Set(chart, "_chartContent", content);
@@ -833,6 +835,9 @@ namespace Tests
             Assert.Equal(new[] { "12 Mar 2024" }, ChartContent(report).categories);
             Assert.Equal(new float?[] { null }, Points(report, 0));
             Assert.Equal(new float?[] { 25f }, Points(report, 2));
+            GameObject dataRect = Child<RectTransform>(Part<RectTransform>(report, "Chart/Viewport/Content/Pointer").gameObject, "DataRect").gameObject;
+            Engine.Step();
+            Assert.False(dataRect.activeSelf);
             AssertNoExceptions();
         }
 

@@ -56,10 +56,10 @@ namespace Main.Reporting
                 if ((_dataRectObject == null || _dataRectObject.activeSelf))
                 {
                     // Only the first child is searched. The result is cached, so the lookup runs
-                    // once it finds something.
+                    // until it finds something.
                     if (_dataRectObject == null && transform.childCount > 0)
                     {
-                            _dataRectObject = transform.GetChild(0).Find("DataRect").gameObject;
+                            _dataRectObject = transform.GetChild(0).Find("DataRect")?.gameObject;
                     }
                     if (_dataRectObject != null && _dataRectObject.activeSelf)
                     {
