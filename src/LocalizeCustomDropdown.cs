@@ -65,6 +65,11 @@ public class LocalizeCustomDropdown : MonoBehaviour
         LocalizationSettings.SelectedLocaleChanged += ChangedLocale;
     }
 
+    private void OnDestroy()
+    {
+        LocalizationSettings.SelectedLocaleChanged -= ChangedLocale;
+    }
+
     public string DefaultLocaleOfSelected()
     {
         // The English override stays on that entry for all later lookups. English must be among
