@@ -572,6 +572,7 @@ namespace Main.Reporting
                 ezChartForCapture.chartOptions.yAxis.autoAxisValues = false;
                 ezChartForCapture.chartOptions.yAxis.min = minValue - 0.1f;
                 ezChartForCapture.chartOptions.yAxis.max = maxValue + 0.1f;
+                ezChartForCapture.chartOptions.xAxis.autoAxisValues = true;
                 ezChartForCapture.chartOptions.yAxis.enableLabel = true;
                 ezChartForCapture.chartOptions.xAxis.enableLabel = true;
                 Debug.Log($"CurrentReport: All data points same value. Setting Y-axis min/max to {minValue - 0.1f}/{maxValue + 0.1f}.");
