@@ -103,7 +103,7 @@ namespace Main
             }
             
             // Only should occur after the successful search change
-            _noPatientsText.SetActive(currentPatientList.Count <= 0);
+            _noPatientsText.SetActive(x <= 0);
         }
     }
 }
