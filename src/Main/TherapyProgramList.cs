@@ -104,14 +104,15 @@ namespace Main
             }
             _column = new List<GameObject>();
             _columnCounter = -1;
+            int entries = 0;
 
             for (int i = 0; i < webResult.Length; i++)
             {
                 if (!string.IsNullOrWhiteSpace(webResult[i]))
                 {
-                    // A new column opens on every even raw index, blank entries included. Entries
-                    // 0 to 4 give three columns holding two, two and one cards.
-                    if (i % 2 == 0)
+                    // A new column opens on every second non-blank entry. Five entries give three
+                    // columns holding two, two and one cards.
+                    if (entries++ % 2 == 0)
                     {
                         _columnCounter++;
                         if (therapyProgramColumn != null && verticalTpLayout != null)
