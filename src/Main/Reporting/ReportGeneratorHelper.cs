@@ -15,9 +15,9 @@ namespace Main.Reporting
     public static class ReportGeneratorHelper
     {
         /// <summary>
-        /// Looked up once, when this class is first used, and kept for every later call.
+        /// Looked up on each use, so it follows the selected language.
         /// </summary>
-        private static readonly StringTable _stringTable = (StringTable) LocalizationSettings.StringDatabase.GetTable("MivanixLanguagesTable");
+        private static StringTable _stringTable => (StringTable) LocalizationSettings.StringDatabase.GetTable("MivanixLanguagesTable");
 
         // Styling Constants
         private static readonly float SectionPadding = 10f;
