@@ -327,6 +327,7 @@ namespace Tests
             }
             Assert.Equal(3, Shown(pdf, "First measurement"));
             Assert.Equal(3, Shown(pdf, "Final measurement"));
+            Assert.Equal(2, Shown(pdf, "Avg. movement velocity: 12.5 °/s"));
             Assert.Equal(1, Shown(pdf, "Legend"));
             Assert.Equal(1, Shown(pdf, "Notes"));
             // Every chart is a captured image: overview, 2 x 4 stabilometry conditions, 2 limits of
