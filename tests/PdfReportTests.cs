@@ -327,6 +327,7 @@ namespace Tests
             }
             Assert.Equal(3, Shown(pdf, "First measurement"));
             Assert.Equal(3, Shown(pdf, "Final measurement"));
+            Assert.Equal(2, Shown(pdf, "Avg. movement velocity: 12.5 °/s"));
             Assert.Equal(1, Shown(pdf, "Legend"));
             Assert.Equal(1, Shown(pdf, "Notes"));
             // Every chart is a captured image: overview, 2 x 4 stabilometry conditions, 2 limits of
@@ -375,6 +376,23 @@ namespace Tests
             // No therapy: no overview chart, no training time.
             Assert.Equal(1, Shown(pdf, "Graph not available"));
             Assert.Equal(2, Shown(pdf, "0 min"));
+        }
+
+        [Fact]
+        public void ALimitsOfStabilitySessionWithoutRawTrialsGetsNoGraphAndTheReportIsStillWritten()
+        {
+            StoreLimitsOfStability(new DateTime(2024, 3, 4, 11, 0, 0), 2, 0.9f);
+            backend.Data.AssessmentSessions.Single().RawJson = JsonConvert.SerializeObject(new LoSRawDataPayload { limitsSessions = new List<LoSRawDataPayloadElement>() });
+            Button export = ShowReports();
+            Engine.Step();
+
+            Export(export);
+
+            string pdf = Pdf(DesktopReport);
+            Assert.Equal(2, Shown(pdf, "Limits of Stability"));
+            // No therapy and no limits of stability image.
+            Assert.Equal(2, Shown(pdf, "Graph not available"));
+            Assert.False(export.transform.parent.Find("ChartCapture").Find("CaptureCanvas").gameObject.activeSelf);
         }
 
         [Fact]
