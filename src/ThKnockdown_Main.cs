@@ -40,11 +40,12 @@ public class ThKnockdown_Main : MonoBehaviour
         SetField_Level1();
     }
 
-    // Update is called once per frame
-    void Update()
+    // FixedUpdate is called once per physics step, so the force below acts once per step at any
+    // frame rate
+    void FixedUpdate()
     {
         game_position_z += game_speed * Time.deltaTime;
-        // Pins the cursor height at 0.05 every frame, so collisions never lift it or sink it.
+        // Pins the cursor height at 0.05 every step, so collisions never lift it or sink it.
         cursor.transform.position = new Vector3(cursor.transform.position.x, 0.05f, cursor.transform.position.z);
 
         // The x target is the raw axis value, so the cursor is steered within -1..1. The z target
@@ -54,11 +55,10 @@ public class ThKnockdown_Main : MonoBehaviour
 
         // A spring-damper: stiffness 1000, damping 40. A cursor 0.1 behind its target with no
         // velocity gets a force of 100; at 2.5 units per second toward the target, the damping
-        // cancels it. Forces added in Update build up until the next physics step, so each frame
-        // adds its share of the step.
+        // cancels it.
         cursorRigid.AddForce(new Vector3(1000.0f * diff_x - 40.0f * cursorRigid.linearVelocity.x,
                                         0.0f,
-                                        1000.0f * diff_z - 40.0f * cursorRigid.linearVelocity.z) * (Time.deltaTime / Time.fixedDeltaTime));
+                                        1000.0f * diff_z - 40.0f * cursorRigid.linearVelocity.z));
 
         // The camera keeps its starting z offset and moves only by game_position_z, so resetting
         // that value also brings the camera back.

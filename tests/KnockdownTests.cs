@@ -71,13 +71,13 @@ namespace Tests
             Assert.All(enemies, e => Assert.Same(_main.red_material, e.GetComponent<MeshRenderer>().sharedMaterial));
             Assert.All(Tagged("Obstacle"), o => Assert.Same(_grey, o.GetComponent<MeshRenderer>().sharedMaterial));
 
-            // The camera moves forward 0.2 a second; the cursor keeps up, at the height of 0.05.
+            // The camera moves forward 0.2 a second of physics time; the cursor keeps up, at the height of 0.05.
             float cameraStart = _camera.position.z;
-            float timeStart = Time.time;
+            float timeStart = Time.fixedTime;
             Input.SetAxis("Horizontal", 0.5f);
             Engine.RunFor(1f);
             float scrolled = _camera.position.z - cameraStart;
-            Assert.Equal(0.2f * (Time.time - timeStart), scrolled, 2);
+            Assert.Equal(0.2f * (Time.fixedTime - timeStart), scrolled, 2);
             Assert.Equal(0.5f, _cursor.position.x, 1);
             Assert.Equal(_camera.position.z + 1f, _cursor.position.z, 1);
             Assert.Equal(0.05f, _cursor.position.y, 4);

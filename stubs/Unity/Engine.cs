@@ -1,7 +1,7 @@
 // Stand-in for Unity's player: the part the host drives. It is not a Unity API. The host registers
 // scene builders, builds prefabs, and runs the frame loop in real time (about 60 frames a second);
-// each frame calls the scripts' messages in Unity's order: FixedUpdate (at Time.fixedDeltaTime),
-// Start, Update, coroutines, Invoke, LateUpdate, end-of-frame coroutines, then destroys and scene loads.
+// each frame calls the scripts' messages in Unity's order: FixedUpdate (at Time.fixedDeltaTime, to
+// scripts already started), Start, Update, coroutines, Invoke, LateUpdate, end-of-frame coroutines, then destroys and scene loads.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -308,7 +308,7 @@ namespace UnityEngine
         {
             foreach (MonoBehaviour mb in Live.ToArray())
             {
-                if (mb.enabledState && !mb.destroyed && (mb.started || message == "FixedUpdate")) Send(mb, message);
+                if (mb.enabledState && !mb.destroyed && mb.started) Send(mb, message);
             }
         }
 
