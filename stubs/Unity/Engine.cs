@@ -1,7 +1,8 @@
 // Stand-in for Unity's player: the part the host drives. It is not a Unity API. The host registers
 // scene builders, builds prefabs, and runs the frame loop in real time (about 60 frames a second);
 // each frame calls the scripts' messages in Unity's order: FixedUpdate (at Time.fixedDeltaTime, to
-// scripts already started), Start, Update, coroutines, Invoke, LateUpdate, end-of-frame coroutines, then destroys and scene loads.
+// scripts already started), Start, Update, coroutines, Invoke, LateUpdate, end-of-frame coroutines,
+// then destroys and scene loads.
 using System;
 using System.Collections;
 using System.Collections.Generic;
