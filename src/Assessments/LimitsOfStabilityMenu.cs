@@ -32,7 +32,7 @@ namespace Assessments
         private float _patientHeight = 1.7f;
         private float _percentage = 50f;
         private float _timeOnPoint;
-        private int _currenPoint = 1;
+        private int _currentPoint = 1;
         private int[] _pointRandomized = new int[8];
         private float _stayOnCenterDuration;
         private float _stayOnCenterRadius;
@@ -121,7 +121,7 @@ namespace Assessments
             Cursor.visible = true;
 
             // Height is divided by 100, so 170 becomes 1.7.
-            _patientHeight = (float)(assessmentData.GetHeight()) / 100;
+            _patientHeight = assessmentData.GetHeight() / 100;
 
             // Parameter 3 selects 100% and 2 selects 75%. Any other value falls back to 50%.
             if (assessmentData.parameters[0] == 3)
@@ -150,12 +150,12 @@ namespace Assessments
 
         private void MoveCursor()
         {
-            var localvector2 = Control.LocationPointer.movement.centeredPosition;
+            var centeredPosition = Control.LocationPointer.movement.centeredPosition;
             // Position over height × 0.5527 is passed through asin to give degrees, the unit of
             // targets and cursor. Example: 0.1 at height 1.7 gives about 6.11°. Mathf.Asin returns
             // NaN outside [-1, 1], so the ratio goes through CheckForAsinError first.
-            var cursorPositionXAngle = Mathf.Asin(Control.EllevikMathf.CheckForAsinError(localvector2.x / (_patientHeight * 0.5527f))) * 180 / Mathf.PI;
-            var cursorPositionYAngle = Mathf.Asin(Control.EllevikMathf.CheckForAsinError(localvector2.y / (_patientHeight * 0.5527f))) * 180 / Mathf.PI;
+            var cursorPositionXAngle = Mathf.Asin(Control.EllevikMathf.CheckForAsinError(centeredPosition.x / (_patientHeight * 0.5527f))) * 180 / Mathf.PI;
+            var cursorPositionYAngle = Mathf.Asin(Control.EllevikMathf.CheckForAsinError(centeredPosition.y / (_patientHeight * 0.5527f))) * 180 / Mathf.PI;
             // The cursor at z -0.1, targets at 0 and backs at 0.1 keep a fixed depth order.
             _cursor.transform.position = new Vector3(cursorPositionXAngle, cursorPositionYAngle, -0.1f);
         }
@@ -255,7 +255,7 @@ namespace Assessments
 
             _pointRandomized = Control.EllevikMathf.NonRepeatingRandomGenerator(8, 8);
             _currentPointIndex = 0;
-            _currenPoint = _pointRandomized[_currentPointIndex] + 1;
+            _currentPoint = _pointRandomized[_currentPointIndex] + 1;
 
             _timeOnPoint = 0f;
             _testInProgress = true;
@@ -327,12 +327,12 @@ namespace Assessments
         private void CenterStayed()
         {
             _stayOnCenterActive = false;
-            _currenPoint = _pointRandomized[_currentPointIndex] + 1; //pointRandomized[currentPointIndex] takes values from 0-7, but 0 is the middle point
+            _currentPoint = _pointRandomized[_currentPointIndex] + 1; //pointRandomized[currentPointIndex] takes values from 0-7, but 0 is the middle point
 
             _timeOnPoint = 0f;
             _attemptTime = 0f;
 
-            // _currenPoint has to be set before this call, since ShowPoints reads it once
+            // _currentPoint has to be set before this call, since ShowPoints reads it once
             // _pointInProgress is true.
             StartPoint();
         }
@@ -375,7 +375,7 @@ namespace Assessments
             HidePoints();
             if (_pointInProgress)
             {
-                _point[_currenPoint].gameObject.SetActive(true);
+                _point[_currentPoint].gameObject.SetActive(true);
             }
             else
             {
@@ -395,14 +395,14 @@ namespace Assessments
         {
             // The direction is finished before the shared LoggingC buffers are read, so the read
             // covers this segment.
-            Control.LocationPointer.loggingScript.FinishLoSDirection(_currenPoint);
+            Control.LocationPointer.loggingScript.FinishLoSDirection(_currentPoint);
 
             List<LoggedPosition> localPosList = LoggedPosition.GetLoggedPositionsList(
                 LoggingC.loggedPosition,
                 LoggingC.timeStamp,
                 LoggingC.lastSample);
 
-            _limitsData.Add(new LoSSegmentData(_currenPoint, localPosList));
+            _limitsData.Add(new LoSSegmentData(_currentPoint, localPosList));
 
             // A non-positive sample count is only logged. The results below are still computed
             // from whatever list came back.
@@ -411,15 +411,15 @@ namespace Assessments
                 Debug.LogError(LoggingC.lastSample + " is 0 or lower.");
             }
 
-            // Results are stored by direction (_currenPoint - 1), while losPointReached is stored
+            // Results are stored by direction (_currentPoint - 1), while losPointReached is stored
             // by presentation order (_currentPointIndex).
-            _resultRt[_currenPoint - 1] = CalculateRT(localPosList);
-            _resultMvl[_currenPoint - 1] = CalculateMVL(localPosList);
-            _resultEpe[_currenPoint - 1] = CalculateEPE(localPosList);
-            _resultMxe[_currenPoint - 1] = CalculateMXE(localPosList);
-            _resultDcl[_currenPoint - 1] = CalculateDCL(localPosList);
+            _resultRt[_currentPoint - 1] = CalculateRT(localPosList);
+            _resultMvl[_currentPoint - 1] = CalculateMVL(localPosList);
+            _resultEpe[_currentPoint - 1] = CalculateEPE(localPosList);
+            _resultMxe[_currentPoint - 1] = CalculateMXE(localPosList);
+            _resultDcl[_currentPoint - 1] = CalculateDCL(localPosList);
 
-            _assessmentUI.FillLOSLineGraphData(localPosList, _currenPoint, _patientHeight, _percentage, assessmentData.losPointReached[_currentPointIndex]);
+            _assessmentUI.FillLOSLineGraphData(localPosList, _currentPoint, _patientHeight, _percentage, assessmentData.losPointReached[_currentPointIndex]);
         }
 
         public void ButtonCenter()
@@ -479,8 +479,7 @@ namespace Assessments
 
             // The fill shows the time left of the 0.4 s center dwell. After 0.1 s on the center it
             // is 0.3 of 0.4. It is zero during the hold and target phases.
-            var localTimeFill = OnCenterPointDuration - _timeOnPoint;
-            _cursorScript.SetCursorFill(localTimeFill, OnCenterPointDuration);
+            _cursorScript.SetCursorFill(OnCenterPointDuration - _timeOnPoint, OnCenterPointDuration);
         }
 
         private void ShowButtons()
@@ -570,7 +569,7 @@ namespace Assessments
             // Angles go clockwise from forward (+y). The projection sin(a)·x + cos(a)·y gives y
             // for direction 1, x for direction 3 and -y for direction 5, matching the layout in
             // SetPointPositions.
-            float cursorDestinationAngle = _currenPoint switch
+            float cursorDestinationAngle = _currentPoint switch
             {
                 1 => 0f,
                 2 => (0.125f * 2 * Mathf.PI),
@@ -587,16 +586,16 @@ namespace Assessments
 
             i = 0;
 
-            float[] ajtStaticX = new float[loggedPositions.Count];
-            float[] ajtStaticY = new float[loggedPositions.Count];
+            float[] angleX = new float[loggedPositions.Count];
+            float[] angleY = new float[loggedPositions.Count];
 
             while (i < loggedPositions.Count)
             {
                 float valueX = Control.EllevikMathf.CheckForAsinError(loggedPositions[i].position.x / (_patientHeight * 0.5527f));
-                ajtStaticX[i] = Mathf.Asin(valueX) * 180 / Mathf.PI;
+                angleX[i] = Mathf.Asin(valueX) * 180 / Mathf.PI;
 
                 float valueY = Control.EllevikMathf.CheckForAsinError(loggedPositions[i].position.y / (_patientHeight * 0.5527f));
-                ajtStaticY[i] = Mathf.Asin(valueY) * 180 / Mathf.PI;
+                angleY[i] = Mathf.Asin(valueY) * 180 / Mathf.PI;
 
                 i++;
             }
@@ -604,20 +603,20 @@ namespace Assessments
             // Reaction time is the time of the first sample 0.73° beyond the lowest projection
             // seen so far. If no sample gets that far, it is the last sample's time. Index 0 is
             // read first, so the list needs at least one sample.
-            float ajtTransEee = (Mathf.Sin(cursorDestinationAngle) * ajtStaticX[0] + Mathf.Cos(cursorDestinationAngle) * ajtStaticY[0]);
+            float lowestProjection = (Mathf.Sin(cursorDestinationAngle) * angleX[0] + Mathf.Cos(cursorDestinationAngle) * angleY[0]);
 
             i = 0;
 
             while (i < loggedPositions.Count)
             {
-                float ajtTrans = (Mathf.Sin(cursorDestinationAngle) * ajtStaticX[i] + Mathf.Cos(cursorDestinationAngle) * ajtStaticY[i]);
+                float projection = (Mathf.Sin(cursorDestinationAngle) * angleX[i] + Mathf.Cos(cursorDestinationAngle) * angleY[i]);
 
-                if (ajtTrans < ajtTransEee)
+                if (projection < lowestProjection)
                 {
-                    ajtTransEee = ajtTrans;
+                    lowestProjection = projection;
                 }
 
-                if ((ajtTrans - ajtTransEee) >= MinimumAngleDistanceForRT)
+                if ((projection - lowestProjection) >= MinimumAngleDistanceForRT)
                 {
                     return loggedPositions[i].time;
                 }
@@ -633,18 +632,18 @@ namespace Assessments
         {
             int i;
 
-            float[] ajtStaticX = new float[loggedPositions.Count];
-            float[] ajtStaticY = new float[loggedPositions.Count];
+            float[] angleX = new float[loggedPositions.Count];
+            float[] angleY = new float[loggedPositions.Count];
 
             i = 0;
 
             while (i < loggedPositions.Count)
             {
                 float valueX = Control.EllevikMathf.CheckForAsinError(loggedPositions[i].position.x / (_patientHeight * 0.5527f));
-                ajtStaticX[i] = Mathf.Asin(valueX) * 180 / Mathf.PI;
+                angleX[i] = Mathf.Asin(valueX) * 180 / Mathf.PI;
 
                 float valueY = Control.EllevikMathf.CheckForAsinError(loggedPositions[i].position.y / (_patientHeight * 0.5527f));
-                ajtStaticY[i] = Mathf.Asin(valueY) * 180 / Mathf.PI;
+                angleY[i] = Mathf.Asin(valueY) * 180 / Mathf.PI;
 
                 i++;
             }
@@ -653,52 +652,52 @@ namespace Assessments
             // The speed window starts at the first sample whose radial distance exceeds 5% of the
             // target distance. It ends at the first later sample beyond 95%. Example: direction 3
             // at 50% gives ld = 4, so the window runs from 0.2° to 3.8°.
-            float ld = Mathf.Sqrt((_pointsDef[_currenPoint].x * _pointsDef[_currenPoint].x) + (_pointsDef[_currenPoint].y * _pointsDef[_currenPoint].y));
+            float ld = Mathf.Sqrt((_pointsDef[_currentPoint].x * _pointsDef[_currentPoint].x) + (_pointsDef[_currentPoint].y * _pointsDef[_currentPoint].y));
 
-            int indiceI = -1;
-            int indiceF = -1;
+            int windowStart = -1;
+            int windowEnd = -1;
 
-            float inicioTest = 0.05f * ld;
-            float maxTest = 0.95f * ld;
+            float startDistance = 0.05f * ld;
+            float endDistance = 0.95f * ld;
 
             i = 0;
 
             while (i < loggedPositions.Count)
             {
-                float localValue = Mathf.Sqrt(ajtStaticX[i] * ajtStaticX[i] + ajtStaticY[i] * ajtStaticY[i]);
+                float localValue = Mathf.Sqrt(angleX[i] * angleX[i] + angleY[i] * angleY[i]);
 
-                if (localValue > inicioTest && indiceI < 0)
+                if (localValue > startDistance && windowStart < 0)
                 {
-                    indiceI = i;
+                    windowStart = i;
                 }
 
-                if (localValue > maxTest && indiceF < 0 && indiceI >= 0)
+                if (localValue > endDistance && windowEnd < 0 && windowStart >= 0)
                 {
-                    indiceF = i;
+                    windowEnd = i;
                 }
 
                 i++;
             }
 
-            // This also covers the case where 95% is never passed and indiceF is still -1. The
+            // This also covers the case where 95% is never passed and windowEnd is still -1. The
             // window then runs to the last sample.
-            if (indiceI >= indiceF)
+            if (windowStart >= windowEnd)
             {
-                indiceF = loggedPositions.Count - 1;
+                windowEnd = loggedPositions.Count - 1;
             }
 
             float mvl = 0f;
 
-            for (i = indiceI + 2; i < indiceF + 1; i++)
+            for (i = windowStart + 2; i < windowEnd + 1; i++)
             {
-                float delta_x = ajtStaticX[i] - ajtStaticX[i - 1];
-                float delta_y = ajtStaticY[i] - ajtStaticY[i - 1];
+                float deltaX = angleX[i] - angleX[i - 1];
+                float deltaY = angleY[i] - angleY[i - 1];
 
                 // Step length is divided by the fixed 5 ms SampleTime, not by logged timestamps. A
                 // 0.01° step counts as 2°/s.
-                mvl += Mathf.Sqrt(delta_x * delta_x + delta_y * delta_y) / SampleTime;
+                mvl += Mathf.Sqrt(deltaX * deltaX + deltaY * deltaY) / SampleTime;
             }
-            mvl /= (indiceF - indiceI);
+            mvl /= (windowEnd - windowStart);
 
             return mvl;
         }
@@ -708,9 +707,9 @@ namespace Assessments
         {
             int i;
 
-            float ld = Mathf.Sqrt((_pointsDef[_currenPoint].x * _pointsDef[_currenPoint].x) + (_pointsDef[_currenPoint].y * _pointsDef[_currenPoint].y));
+            float ld = Mathf.Sqrt((_pointsDef[_currentPoint].x * _pointsDef[_currentPoint].x) + (_pointsDef[_currentPoint].y * _pointsDef[_currentPoint].y));
 
-            float cursorDestinationAngle = _currenPoint switch
+            float cursorDestinationAngle = _currentPoint switch
             {
                 1 => 0f,
                 2 => (0.125f * 2 * Mathf.PI),
@@ -723,18 +722,18 @@ namespace Assessments
                 _ => 0f
             };
 
-            float[] ajtStaticX = new float[loggedPositions.Count];
-            float[] ajtStaticY = new float[loggedPositions.Count];
+            float[] angleX = new float[loggedPositions.Count];
+            float[] angleY = new float[loggedPositions.Count];
 
             i = 0;
 
             while (i < loggedPositions.Count)
             {
                 float valueX = Control.EllevikMathf.CheckForAsinError(loggedPositions[i].position.x / (_patientHeight * 0.5527f));
-                ajtStaticX[i] = Mathf.Asin(valueX) * 180 / Mathf.PI;
+                angleX[i] = Mathf.Asin(valueX) * 180 / Mathf.PI;
 
                 float valueY = Control.EllevikMathf.CheckForAsinError(loggedPositions[i].position.y / (_patientHeight * 0.5527f));
-                ajtStaticY[i] = Mathf.Asin(valueY) * 180 / Mathf.PI;
+                angleY[i] = Mathf.Asin(valueY) * 180 / Mathf.PI;
 
                 i++;
             }
@@ -751,7 +750,7 @@ namespace Assessments
 
             while (i < loggedPositions.Count)
             {
-                float localValue = (Mathf.Sin(cursorDestinationAngle) * ajtStaticX[i] + Mathf.Cos(cursorDestinationAngle) * ajtStaticY[i]);
+                float localValue = (Mathf.Sin(cursorDestinationAngle) * angleX[i] + Mathf.Cos(cursorDestinationAngle) * angleY[i]);
 
                 if (localValue > maxValue && (localValue > (0.1f * ld)) && !pastPeak)
                 {
@@ -768,7 +767,7 @@ namespace Assessments
             }
 
             // Full-range distance, e.g. 8 for direction 3, used for both EPE and MXE.
-            float lm = Mathf.Sqrt((_pointsMax[_currenPoint].x * _pointsMax[_currenPoint].x) + (_pointsMax[_currenPoint].y * _pointsMax[_currenPoint].y));
+            float lm = Mathf.Sqrt((_pointsMax[_currentPoint].x * _pointsMax[_currentPoint].x) + (_pointsMax[_currentPoint].y * _pointsMax[_currentPoint].y));
             if (lm == 0)
             {
                 Debug.LogError("l_m was " + lm);
@@ -796,7 +795,7 @@ namespace Assessments
             int i;
 
             float maxValue = 0f;
-            float cursorDestinationAngle = _currenPoint switch
+            float cursorDestinationAngle = _currentPoint switch
             {
                 1 => 0f,
                 2 => (0.125f * 2 * Mathf.PI),
@@ -809,18 +808,18 @@ namespace Assessments
                 _ => 0f
             };
 
-            float[] ajtStaticX = new float[loggedPositions.Count];
-            float[] ajtStaticY = new float[loggedPositions.Count];
+            float[] angleX = new float[loggedPositions.Count];
+            float[] angleY = new float[loggedPositions.Count];
 
             i = 0;
 
             while (i < loggedPositions.Count)
             {
                 float valueX = Control.EllevikMathf.CheckForAsinError(loggedPositions[i].position.x / (_patientHeight * 0.5527f));
-                ajtStaticX[i] = Mathf.Asin(valueX) * 180 / Mathf.PI;
+                angleX[i] = Mathf.Asin(valueX) * 180 / Mathf.PI;
 
                 float valueY = Control.EllevikMathf.CheckForAsinError(loggedPositions[i].position.y / (_patientHeight * 0.5527f));
-                ajtStaticY[i] = Mathf.Asin(valueY) * 180 / Mathf.PI;
+                angleY[i] = Mathf.Asin(valueY) * 180 / Mathf.PI;
 
                 i++;
             }
@@ -831,7 +830,7 @@ namespace Assessments
 
             while (i < loggedPositions.Count)
             {
-                float localValue = (Mathf.Sin(cursorDestinationAngle) * ajtStaticX[i] + Mathf.Cos(cursorDestinationAngle) * ajtStaticY[i]);
+                float localValue = (Mathf.Sin(cursorDestinationAngle) * angleX[i] + Mathf.Cos(cursorDestinationAngle) * angleY[i]);
 
                 if (localValue > maxValue)
                 {
@@ -841,7 +840,7 @@ namespace Assessments
                 i++;
             }
 
-            float lm = Mathf.Sqrt((_pointsMax[_currenPoint].x * _pointsMax[_currenPoint].x) + (_pointsMax[_currenPoint].y * _pointsMax[_currenPoint].y));
+            float lm = Mathf.Sqrt((_pointsMax[_currentPoint].x * _pointsMax[_currentPoint].x) + (_pointsMax[_currentPoint].y * _pointsMax[_currentPoint].y));
             if (lm == 0)
             {
                 Debug.LogError("LM was " + lm);
@@ -866,9 +865,9 @@ namespace Assessments
 
             int i;
 
-            float ld = Mathf.Sqrt((_pointsDef[_currenPoint].x * _pointsDef[_currenPoint].x) + (_pointsDef[_currenPoint].y * _pointsDef[_currenPoint].y));
+            float ld = Mathf.Sqrt((_pointsDef[_currentPoint].x * _pointsDef[_currentPoint].x) + (_pointsDef[_currentPoint].y * _pointsDef[_currentPoint].y));
 
-            float cursorDestinationAngle = _currenPoint switch
+            float cursorDestinationAngle = _currentPoint switch
             {
                 1 => 0f,
                 2 => (0.125f * 2 * Mathf.PI),
@@ -881,41 +880,41 @@ namespace Assessments
                 _ => 0f
             };
 
-            float[] ajtStaticX = new float[loggedPositions.Count];
-            float[] ajtStaticY = new float[loggedPositions.Count];
+            float[] angleX = new float[loggedPositions.Count];
+            float[] angleY = new float[loggedPositions.Count];
 
             i = 0;
 
             while (i < loggedPositions.Count)
             {
                 float valueX = Control.EllevikMathf.CheckForAsinError(loggedPositions[i].position.x / (_patientHeight * 0.5527f));
-                ajtStaticX[i] = Mathf.Asin(valueX) * 180 / Mathf.PI;
+                angleX[i] = Mathf.Asin(valueX) * 180 / Mathf.PI;
 
                 float valueY = Control.EllevikMathf.CheckForAsinError(loggedPositions[i].position.y / (_patientHeight * 0.5527f));
-                ajtStaticY[i] = Mathf.Asin(valueY) * 180 / Mathf.PI;
+                angleY[i] = Mathf.Asin(valueY) * 180 / Mathf.PI;
 
                 i++;
             }
 
-            float vmax = 0f;
-            float ajtTotal = 0f;
+            float maxStepAlong = 0f;
+            float pathLength = 0f;
 
             i = 1;
 
-            float ajtTransX, ajtTransY;
+            float stepAcross, stepAlong;
 
             while (i < loggedPositions.Count)
             {
-                float deltaX = ajtStaticX[i] - ajtStaticX[i - 1];
-                float deltaY = ajtStaticY[i] - ajtStaticY[i - 1];
+                float deltaX = angleX[i] - angleX[i - 1];
+                float deltaY = angleY[i] - angleY[i - 1];
 
-                ajtTransX = Mathf.Cos(cursorDestinationAngle) * deltaX - Mathf.Sin(cursorDestinationAngle) * deltaY;
-                ajtTransY = Mathf.Sin(cursorDestinationAngle) * deltaX + Mathf.Cos(cursorDestinationAngle) * deltaY;
+                stepAcross = Mathf.Cos(cursorDestinationAngle) * deltaX - Mathf.Sin(cursorDestinationAngle) * deltaY;
+                stepAlong = Mathf.Sin(cursorDestinationAngle) * deltaX + Mathf.Cos(cursorDestinationAngle) * deltaY;
 
-                ajtTotal += Mathf.Sqrt(ajtTransX * ajtTransX + ajtTransY * ajtTransY);
-                if (ajtTransY > vmax)
+                pathLength += Mathf.Sqrt(stepAcross * stepAcross + stepAlong * stepAlong);
+                if (stepAlong > maxStepAlong)
                 {
-                    vmax = ajtTransY;
+                    maxStepAlong = stepAlong;
                 }
 
                 i++;
@@ -923,17 +922,17 @@ namespace Assessments
 
             float dcl;
 
-            // Rotating each step keeps its length, so ajtTotal is the path length and ajtTransY is
-            // the step along the target direction. The reached branch uses straight target
+            // Rotating each step keeps its length, so pathLength is the length of the path and
+            // stepAlong is the step along the target direction. The reached branch uses straight target
             // distance over path length: 4° over a 5° path gives 80. The other branch uses the
             // largest single step along the direction instead.
             if (assessmentData.losPointReached[_currentPointIndex])
             {
-                dcl = 100f * ld / ajtTotal;
+                dcl = 100f * ld / pathLength;
             }
             else
             {
-                dcl = 100f * vmax / ajtTotal;
+                dcl = 100f * maxStepAlong / pathLength;
             }
 
             // A path of zero length makes 0/0. That NaN becomes 0 here instead of being stored.
