@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using static Assessments.StabilometryMenu;
 
 namespace Assessments
 {
@@ -42,7 +41,7 @@ namespace Assessments
         /// </summary>
         public void FillDataSlowly(List<LoggedPosition> data)
         {
-            Vector2[] filteredPositions = ButtleworthFilterData(data);
+            Vector2[] filteredPositions = ButterworthFilterData(data);
             FillDataSlowly(filteredPositions, data.Count);
         }
 
@@ -67,7 +66,7 @@ namespace Assessments
 
         public void FillDataInstantly(List<LoggedPosition> data)
         {
-            Vector2[] filteredPositions = ButtleworthFilterData(data);
+            Vector2[] filteredPositions = ButterworthFilterData(data);
             FillDataInstantly(filteredPositions, data.Count);
         }
 
@@ -220,31 +219,31 @@ namespace Assessments
             float sampleNumber
         )
         {
-            float kld2_varx = 0;
-            float kld2_cov_xy = 0;
-            float kld2_vary = 0;
+            float varianceX = 0;
+            float covarianceXY = 0;
+            float varianceY = 0;
 
             for (int i = 0; i < sampleNumber; i++)
             {
-                kld2_varx += (positions[i].x - copAverageX) * (positions[i].x - copAverageX);
-                kld2_cov_xy += (positions[i].x - copAverageX) * (positions[i].y - copAverageY);
-                kld2_vary += (positions[i].y - copAverageY) * (positions[i].y - copAverageY);
+                varianceX += (positions[i].x - copAverageX) * (positions[i].x - copAverageX);
+                covarianceXY += (positions[i].x - copAverageX) * (positions[i].y - copAverageY);
+                varianceY += (positions[i].y - copAverageY) * (positions[i].y - copAverageY);
             }
 
             //covariance matrix
-            kld2_varx = kld2_varx / sampleNumber;
+            varianceX = varianceX / sampleNumber;
             // Divides by N, not N - 1. With no samples all three become 0/0 = NaN, and
             // ValidatePoint later turns those points into 0.
-            kld2_cov_xy = kld2_cov_xy / sampleNumber;
-            kld2_vary = kld2_vary / sampleNumber;
+            covarianceXY = covarianceXY / sampleNumber;
+            varianceY = varianceY / sampleNumber;
 
 
 
             //diagonalize the matrix
-            float m1 = 0.5f * (kld2_varx + kld2_vary) + Mathf.Sqrt(0.25f * (kld2_varx + kld2_vary) * (kld2_varx + kld2_vary) - (kld2_varx * kld2_vary - kld2_cov_xy * kld2_cov_xy));
+            float m1 = 0.5f * (varianceX + varianceY) + Mathf.Sqrt(0.25f * (varianceX + varianceY) * (varianceX + varianceY) - (varianceX * varianceY - covarianceXY * covarianceXY));
             // m2 is m1 minus twice the same root, so it never exceeds m1. Rounding can leave m2
             // slightly below 0, and l2 is then NaN.
-            float m2 = 0.5f * (kld2_varx + kld2_vary) - Mathf.Sqrt(0.25f * (kld2_varx + kld2_vary) * (kld2_varx + kld2_vary) - (kld2_varx * kld2_vary - kld2_cov_xy * kld2_cov_xy));
+            float m2 = 0.5f * (varianceX + varianceY) - Mathf.Sqrt(0.25f * (varianceX + varianceY) * (varianceX + varianceY) - (varianceX * varianceY - covarianceXY * covarianceXY));
 
             //compute the two semi-axis lengths
             float l1 = Mathf.Sqrt(m1) * Mathf.Sqrt(5.991f);
@@ -256,10 +255,10 @@ namespace Assessments
             // theta is the direction given to l1.
             if (l1 > l2)
             {
-                if (kld2_cov_xy != 0)
+                if (covarianceXY != 0)
                 {
-                    m_xy = m1 - kld2_vary;
-                    m_yx = kld2_cov_xy;
+                    m_xy = m1 - varianceY;
+                    m_yx = covarianceXY;
                 }
                 else
                 {
@@ -271,10 +270,10 @@ namespace Assessments
             }
             else
             {
-                if (kld2_cov_xy != 0)
+                if (covarianceXY != 0)
                 {
-                    m_xy = m2 - kld2_vary;
-                    m_yx = kld2_cov_xy;
+                    m_xy = m2 - varianceY;
+                    m_yx = covarianceXY;
                 }
                 else
                 {
@@ -347,13 +346,13 @@ namespace Assessments
             return new Vector2(xValue, yValue);
         }
 
-        #region Buttleworth filter
+        #region Butterworth filter
 
         /// <summary>
         /// Filters X and Y separately and keeps one output per input sample. The saved path length
         /// in StabilometryMenu is filtered apart from this, with 3 instead of 10.
         /// </summary>
-        private Vector2[] ButtleworthFilterData(List<LoggedPosition> data)
+        private Vector2[] ButterworthFilterData(List<LoggedPosition> data)
         {
             Vector2[] filteredVector = new Vector2[data.Count];
 

@@ -185,7 +185,7 @@ namespace Assessments
             // second: 45 over 30 s gives 1.5.
             float D_path = CalculateDistance(LoggingC.loggedPosition, LoggingC.lastSample) * 100;
             float DML = CalculateDeflectionML(LoggingC.loggedPosition, LoggingC.lastSample) * 100;
-            float DAP = CalculateDeflection_AP(LoggingC.loggedPosition, LoggingC.lastSample) * 100;
+            float DAP = CalculateDeflectionAP(LoggingC.loggedPosition, LoggingC.lastSample) * 100;
             float Area = CalculateEllipseArea(LoggingC.loggedPosition, LoggingC.lastSample) * 100 * 100;
             float Rate = D_path / _testTime;
             
@@ -340,7 +340,7 @@ namespace Assessments
             return largestValue - smallestValue;
         }
 
-        private float CalculateDeflection_AP(Vector2[] loggedPosition, int sampleNumber)
+        private float CalculateDeflectionAP(Vector2[] loggedPosition, int sampleNumber)
         {
             // Same as CalculateDeflectionML, applied to y for front-back.
             float smallestValue = loggedPosition[0].y;
@@ -368,46 +368,46 @@ namespace Assessments
         /// </summary>
         private float CalculateEllipseArea(Vector2[] loggedPosition, int sampleNumber)
         {
-            float kld2_varx = 0;
-            float kld2_cov_xy = 0;
-            float kld2_vary = 0;
+            float varianceX = 0;
+            float covarianceXY = 0;
+            float varianceY = 0;
 
 
-            float kld2_mean_x = 0;
-            float kld2_mean_y = 0;
+            float meanX = 0;
+            float meanY = 0;
 
             for (int i = 0; i < sampleNumber; i++)
             {
-                kld2_mean_x += (loggedPosition[i].x);
-                kld2_mean_y += (loggedPosition[i].y);
+                meanX += (loggedPosition[i].x);
+                meanY += (loggedPosition[i].y);
             }
 
-            kld2_mean_x = kld2_mean_x / sampleNumber;
-            kld2_mean_y = kld2_mean_y / sampleNumber;
+            meanX = meanX / sampleNumber;
+            meanY = meanY / sampleNumber;
 
 
 
             for (int i = 0; i < sampleNumber; i++)
             {
-                kld2_varx += (loggedPosition[i].x - kld2_mean_x) * (loggedPosition[i].x - kld2_mean_x);
-                kld2_cov_xy += (loggedPosition[i].x - kld2_mean_x) * (loggedPosition[i].y - kld2_mean_y);
-                kld2_vary += (loggedPosition[i].y - kld2_mean_y) * (loggedPosition[i].y - kld2_mean_y);
+                varianceX += (loggedPosition[i].x - meanX) * (loggedPosition[i].x - meanX);
+                covarianceXY += (loggedPosition[i].x - meanX) * (loggedPosition[i].y - meanY);
+                varianceY += (loggedPosition[i].y - meanY) * (loggedPosition[i].y - meanY);
             }
 
             //covariance matrix
-            kld2_varx = kld2_varx / sampleNumber;
-            kld2_cov_xy = kld2_cov_xy / sampleNumber;
-            kld2_vary = kld2_vary / sampleNumber;
+            varianceX = varianceX / sampleNumber;
+            covarianceXY = covarianceXY / sampleNumber;
+            varianceY = varianceY / sampleNumber;
 
 
             //diagonalize the matrix
-            float m1 = 0.5f * (kld2_varx + kld2_vary) + Mathf.Sqrt(0.25f * (kld2_varx + kld2_vary) * (kld2_varx + kld2_vary) - (kld2_varx * kld2_vary - kld2_cov_xy * kld2_cov_xy));
+            float m1 = 0.5f * (varianceX + varianceY) + Mathf.Sqrt(0.25f * (varianceX + varianceY) * (varianceX + varianceY) - (varianceX * varianceY - covarianceXY * covarianceXY));
             // Max(0, …) keeps a slightly negative eigenvalue from rounding from turning the area
             // into NaN.
-            float m2 = 0.5f * (kld2_varx + kld2_vary) - Mathf.Sqrt(0.25f * (kld2_varx + kld2_vary) * (kld2_varx + kld2_vary) - (kld2_varx * kld2_vary - kld2_cov_xy * kld2_cov_xy));
+            float m2 = 0.5f * (varianceX + varianceY) - Mathf.Sqrt(0.25f * (varianceX + varianceY) * (varianceX + varianceY) - (varianceX * varianceY - covarianceXY * covarianceXY));
 
             //area
-            return 3.1415927f * Mathf.Sqrt( Mathf.Max( 0, m1)) * Mathf.Sqrt(Mathf.Max(0, m2)) * 5.991f;
+            return Mathf.PI * Mathf.Sqrt( Mathf.Max( 0, m1)) * Mathf.Sqrt(Mathf.Max(0, m2)) * 5.991f;
         }
     }
 }
