@@ -38,10 +38,10 @@ namespace Assessments
         #endregion
 
         #region LIMITS_OF_STABILITY
-        public void SaveLimitsOfStabilityResults(float averageRT, float averageMVL, float averageEPE, float averageMXE, float averageDCL, List<LoSSegmentData> limitsOfStbilityLoggedPositions)
+        public void SaveLimitsOfStabilityResults(float averageRT, float averageMVL, float averageEPE, float averageMXE, float averageDCL, List<LoSSegmentData> limitsOfStabilityLoggedPositions)
         {
             results = new float[] { averageRT, averageMVL, averageEPE, averageMXE, averageDCL };
-            limitsOfStabilityLoggedPositions = limitsOfStbilityLoggedPositions;
+            limitsOfStabilityLoggedPositions = limitsOfStabilityLoggedPositions;
         }
         #endregion
 

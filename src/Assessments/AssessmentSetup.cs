@@ -9,7 +9,7 @@ namespace Assessments
     /// </summary>
     public class AssessmentSetup : MonoBehaviour
     {
-        private int _defualtStabilometryValue = 60; // stored as seconds
+        private int _defaultStabilometryValue = 60; // stored as seconds
         /// <summary>
         /// -1 never equals a choice index, so the first Update always sets the initial enabled
         /// state of the secondary choice.
@@ -43,17 +43,17 @@ namespace Assessments
         {
             // Runs in Awake so the selectors hold their values before Start shows them. It reads
             // LocationPointer.currentPatient, which must already be set.
-            SetAllComponenets();
+            SetAllComponents();
         }
     
         void Start()
         {
             ShowCorrectElements();
         }
-        private void SetAllComponenets()
+        private void SetAllComponents()
         {
             _feetPositioningSelector.SetValues("int", " cm", LocationPointer.currentPatient.GetHeight(),1, 100, 250, "Label_Height");
-            _stabilometrySelector.SetValues("time", " s", _defualtStabilometryValue, 10, 20, 60, "Label_Duration");
+            _stabilometrySelector.SetValues("time", " s", _defaultStabilometryValue, 10, 20, 60, "Label_Duration");
             _steppingSelector.SetValues("time", " s", _defaultSteppingValue,10, 20, 60, "Label_Duration");
         }
         void Update()

@@ -221,8 +221,8 @@ namespace Assessments
             // Thresholds sit at 15% and 80% of the trial range. With min 300 and max 800, lower is
             // 375 and upper is 700. The gap means noise around one level is not counted as a
             // repetition.
-            _lowerLimit = _minLimit + (float)0.15 * (_maxLimit - _minLimit);
-            _upperLimit = _minLimit + (float)0.8 * (_maxLimit - _minLimit);
+            _lowerLimit = _minLimit + 0.15f * (_maxLimit - _minLimit);
+            _upperLimit = _minLimit + 0.8f * (_maxLimit - _minLimit);
 
             Debug.Log(_lowerLimit.ToString("F3"));
             Debug.Log(_upperLimit.ToString("F3"));

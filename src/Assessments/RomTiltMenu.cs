@@ -99,7 +99,7 @@ namespace Assessments
         }
 
         /// <summary>
-        /// Strat the test
+        /// Start the test
         /// </summary>
         public void ClickStart() {
             StartTest();

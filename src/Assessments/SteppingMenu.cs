@@ -169,7 +169,7 @@ namespace Assessments
 
             _testInProgress = false;
             // Steps per minute. Example: 50 steps in 40 s gives 75.
-            var tempo = 60f * (float)_steps / _testTime;
+            var tempo = 60f * _steps / _testTime;
             Debug.Log("___________");
             Debug.Log("Steps: " + _steps.ToString("F0", System.Globalization.CultureInfo.InvariantCulture));
             Debug.Log("Tempo: " + tempo.ToString("F1", System.Globalization.CultureInfo.InvariantCulture));
@@ -182,8 +182,7 @@ namespace Assessments
 
             // _testTime is clamped to _testDuration at timeout, so this is true only when the
             // timer ran out and false when stopped early.
-            var full_minute = (_testTime >= _testDuration);
-            ShowResults(full_minute);
+            ShowResults(_testTime >= _testDuration);
         }
         #endregion
 

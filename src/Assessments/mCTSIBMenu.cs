@@ -120,7 +120,7 @@ namespace Assessments
             _currentCondition = 1;
             _allTrials = 0;
             _testDuration = 30;
-            _testDurationF = (float)_testDuration;
+            _testDurationF = _testDuration;
             _trial = new int[4];
             _testTimes = new float[12];
             _conditionTimes = new float[4];
@@ -297,7 +297,7 @@ namespace Assessments
             _allTrials = 0;
             _currentCondition = 1;
             _testDuration = 30;
-            _testDurationF = (float)_testDuration;
+            _testDurationF = _testDuration;
             _trial = new int[4];
             _testTimes = new float[12];
             _conditionTimes = new float[4];
