@@ -38,8 +38,8 @@ namespace Games
 
         // Settigns
         private bool _settingOpen;
-        private GameObject _cb;
-        private GameObject _rm;
+        private GameObject _centerButtonInstance;
+        private GameObject _romButtonInstance;
 
         public float seconds
         {
@@ -221,12 +221,12 @@ namespace Games
             _settingOpen = false;
 
             // The tweens ignore timeScale because they run while the game is paused.
-            _rm.transform
+            _romButtonInstance.transform
                          .LeanMoveLocal(new Vector2(912, -492), 0.5f)
                          .setEaseOutQuart()
                          .setIgnoreTimeScale(true);
 
-            _cb.transform
+            _centerButtonInstance.transform
                          .LeanMoveLocal(new Vector2(912, -492), 0.5f)
                          .setEaseOutQuart()
                          .setIgnoreTimeScale(true);
@@ -237,8 +237,8 @@ namespace Games
 
             // The buttons are fresh instances on each open and are destroyed once they have slid
             // back.
-            Destroy(_rm);
-            Destroy(_cb);
+            Destroy(_romButtonInstance);
+            Destroy(_centerButtonInstance);
 
             _settingsButton.GetComponent<Button>().interactable = true;
         }
@@ -247,20 +247,20 @@ namespace Games
         {
             _settingOpen = true;
 
-            _cb = Instantiate(_centerButton, _RomButtonsHolder.transform);
-            _rm = Instantiate(_romButton, _RomButtonsHolder.transform);
+            _centerButtonInstance = Instantiate(_centerButton, _RomButtonsHolder.transform);
+            _romButtonInstance = Instantiate(_romButton, _RomButtonsHolder.transform);
 
-            // Both go before the holder's existing children, with _cb ending up first and _rm
-            // second.
-            _rm.transform.SetAsFirstSibling();
-            _cb.transform.SetAsFirstSibling();
+            // Both go before the holder's existing children, with _centerButtonInstance ending up
+            // first and _romButtonInstance second.
+            _romButtonInstance.transform.SetAsFirstSibling();
+            _centerButtonInstance.transform.SetAsFirstSibling();
 
-            _rm.transform
+            _romButtonInstance.transform
                          .LeanMoveLocal(new Vector2(805, -452), 0.5f)
                          .setEaseOutQuart()
                          .setIgnoreTimeScale(true);
 
-            _cb.transform
+            _centerButtonInstance.transform
                          .LeanMoveLocal(new Vector2(872, -385), 0.5f)
                          .setEaseOutQuart()
                          .setIgnoreTimeScale(true);
