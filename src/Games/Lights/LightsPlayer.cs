@@ -51,7 +51,7 @@ namespace Games.Lights
 		private float scoringLimit;
 
 		private Vector2 oldPosition;
-		private int oldTime;
+		private int oldFrame;
 
 		private void Awake()
 		{
@@ -61,7 +61,6 @@ namespace Games.Lights
 			// Relies on child order. Child 0 is the avatar that Activate shows and Hide hides, so
 			// reordering the hierarchy changes what gets toggled.
 			playerAvatar = transform.GetChild(0).gameObject;
-			GameObject simpleDrone = transform.GetChild(1).gameObject;
 			simplePlayer = transform.GetChild(2).gameObject;
 			rigidPlayer = GetComponent<Rigidbody2D>();
 		}
@@ -179,17 +178,17 @@ namespace Games.Lights
 			{
 				// Pointer y is clamped to ±limitY (5) before the gain of 5. A pointer y of 0.4
 				// gives 2.0, and anything past 5 is held at ±25.
-				float deltaY = Control.LocationPointer.movement.filteredPosition.y;
-				if (deltaY < -limitY)
+				float pointerY = Control.LocationPointer.movement.filteredPosition.y;
+				if (pointerY < -limitY)
                 {
-					deltaY = -limitY;
+					pointerY = -limitY;
 				}
-				else if (deltaY > limitY)
+				else if (pointerY > limitY)
                 {
-					deltaY = limitY;
+					pointerY = limitY;
 				}
 
-				y = deltaY * _yGainModifier;
+				y = pointerY * _yGainModifier;
 			}
 			else
             {
@@ -199,9 +198,9 @@ namespace Games.Lights
 			transform.position = new Vector3(x, y, 0f);
 
 			// Change per frame, the unit of the 0.05 standing-still bound here and in LightsSegment.
-			droneVelocity = ((Vector2)transform.position - oldPosition) / (Time.frameCount - oldTime);
+			droneVelocity = ((Vector2)transform.position - oldPosition) / (Time.frameCount - oldFrame);
 			oldPosition = transform.position;
-			oldTime = Time.frameCount;
+			oldFrame = Time.frameCount;
 
 			if (canControlY)
 			{
@@ -217,24 +216,24 @@ namespace Games.Lights
 
 		private void ExecuteMoveWithKeyboard()
 		{
-			Vector2 oldPosition = transform.position;
+			Vector2 newPosition = transform.position;
 			bool posChanged = false;
 
 			if (movePlayerX)
 			{
-				oldPosition += (Vector2)transform.right * deltaPosX * Time.deltaTime * 250;
+				newPosition += (Vector2)transform.right * deltaPosX * Time.deltaTime * 250;
 				movePlayerX = false;
 				posChanged = true;
 			}
 			if (movePlayerY)
 			{
-				oldPosition += (Vector2)transform.up * deltaPosY * Time.deltaTime * 250;
+				newPosition += (Vector2)transform.up * deltaPosY * Time.deltaTime * 250;
 				movePlayerY = false;
 				posChanged = true;
 			}
 
 			if (posChanged)
-				transform.position = oldPosition;
+				transform.position = newPosition;
 		}
 
 		private void KeyboardMoveX()
@@ -346,8 +345,7 @@ namespace Games.Lights
 				speed = 0;
 			}
 
-			Quaternion quaternion = playerAvatar.transform.rotation;
-			float angle = quaternion.eulerAngles.z;
+			float angle = playerAvatar.transform.rotation.eulerAngles.z;
 			// Converts the 0..360 Euler z to a signed angle with the sign flipped. A z of 10 gives
 			// -10, and 350 gives 10.
 			angle = (angle < 180) ? -angle : 360 - angle;

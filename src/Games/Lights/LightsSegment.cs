@@ -36,12 +36,12 @@ namespace Games.Lights
         }
 
         /// <summary>
-        /// radious sets the trigger size, which is how close the drone must be to count.
+        /// radius sets the trigger size, which is how close the drone must be to count.
         /// </summary>
-        public void InitializeObject(Sprite sprite, Color color, LightsImageSlicer imageSlicerScript, float limitPosition, float radious, LightsPlayer playerScript, LightsMain lightsMain)
+        public void InitializeObject(Sprite sprite, Color color, LightsImageSlicer imageSlicerScript, float limitPosition, float radius, LightsPlayer playerScript, LightsMain lightsMain)
         {
             this.lightsMain = lightsMain;
-            testCollider.radius = radious;
+            testCollider.radius = radius;
 
             spriteRenderer.sprite = sprite;
             spriteRenderer.color = color;
