@@ -51,7 +51,7 @@ namespace Games.Ghost
 
 		private bool can_escape = true;
 		private bool was_scared;
-		private bool hawled;
+		private bool howled;
 
         public Animator animBeagle;
 
@@ -106,11 +106,11 @@ namespace Games.Ghost
             if (beagleStatus == HOWL)
             {
                 howlTime += Time.deltaTime;
-                // After 4.5 s of howling the dog turns around and walks away. hawled stops the
+                // After 4.5 s of howling the dog turns around and walks away. howled stops the
                 // ghost or trunk from triggering it again.
                 if (howlTime > 4.5f)
                 {
-					hawled = true;
+					howled = true;
 
 					side *= -1;
                     transform.localScale = new Vector3(-1f * transform.localScale.x, transform.localScale.y, transform.localScale.z);
@@ -166,7 +166,7 @@ namespace Games.Ghost
         void OnTriggerEnter2D(Collider2D other)
         {
             // Touches are ignored while the dog is already fleeing or after it has howled.
-            if (beagleStatus != RUN && beagleStatus != SKATINGRUN && !hawled)
+            if (beagleStatus != RUN && beagleStatus != SKATINGRUN && !howled)
             {
                 if (other.gameObject.tag == "Ghost")
                 {
@@ -263,8 +263,7 @@ namespace Games.Ghost
 
             // Random.Range excludes 7, giving 0..6. Both 0 and 1 mean no cover, so no cover has
             // odds of 2/7 and each costume 1/7.
-            int rand = Random.Range(0, 7);
-            switch (rand)
+            switch (Random.Range(0, 7))
             {
                 case 1:
                     beagleCover = NOCOVER;
