@@ -65,9 +65,9 @@ namespace Games.Puzzle
         public bool getAnsweredStatus()
         {
             // Reading the status clears it, so each answer is reported only once.
-            bool tmp_stat = answered;
+            bool wasAnswered = answered;
             answered = false;
-            return tmp_stat;
+            return wasAnswered;
         }
 
         public void SetWrongColor()
