@@ -18,7 +18,7 @@ namespace Games.Racer
 
         public GameObject finishObj;
 
-        #region PlatformSPawning
+        #region PlatformSpawning
 
         //stores a list of platforms loaded in, the list has 2 elements [0 = oldest element in queue and 1 = newest element], each element has an int array of 2 ints, {no. coins on prefab, no. obstacles on prefab}
         private List<int[]> _loadedPlatformValues;
@@ -162,28 +162,28 @@ namespace Games.Racer
         }
 
         private void SpawnTrack() {
-            GameObject tempGameObject;
-            int[] tempIntArray = new int[2];
+            GameObject prefab;
+            int[] platformValues = new int[2];
 
             // With fewer than _spawnFinishLineTime seconds left, the finish chunk is spawned
             // instead, recorded as 0 coins and 0 obstacles.
             if (_endTime > 0 && _endTime - Time.time < _spawnFinishLineTime) {
-                tempGameObject = finishObj;
+                prefab = finishObj;
             }
             else {
                 //random new object generate
-                int random_GameObject = UnityEngine.Random.Range(0, obj.Length);
-                tempGameObject = obj[random_GameObject];
+                int prefabIndex = UnityEngine.Random.Range(0, obj.Length);
+                prefab = obj[prefabIndex];
 
                 //storage the info about additions to the score that are located on a chunk of ramp
-                tempIntArray[0] = _numOfCoinsOnPrefab[random_GameObject];
-                tempIntArray[1] = _numOfObstaclesOnPrefab[random_GameObject];
+                platformValues[0] = _numOfCoinsOnPrefab[prefabIndex];
+                platformValues[1] = _numOfObstaclesOnPrefab[prefabIndex];
             }
 
-            _loadedPlatformValues.Add(tempIntArray);
+            _loadedPlatformValues.Add(platformValues);
             _loadedPlatformValues.RemoveAt(0);
 
-            Instantiate(tempGameObject, this.transform.position, Quaternion.identity, objectParent.transform);
+            Instantiate(prefab, this.transform.position, Quaternion.identity, objectParent.transform);
         }
 
         #endregion PlatformSpawning
