@@ -48,14 +48,14 @@ namespace Games
 
             float targetAspect = targetResolution.x / targetResolution.y;
 
-            float currentAspect = (float)Screen.width / (float)Screen.height;
+            float currentAspect = (float)Screen.width / Screen.height;
 
             if (currentAspect < targetAspect)
             {
                 // A 4:3 screen (1.333) against 16:9 (1.778) gives a factor of 1.333, so the size
                 // goes from 5.4 to 7.2.
-                float newOrthoSize = targetAspect / currentAspect;
-                componentCamera.orthographicSize = targetOrthoSize * newOrthoSize;
+                float sizeFactor = targetAspect / currentAspect;
+                componentCamera.orthographicSize = targetOrthoSize * sizeFactor;
             }
             else
             {
