@@ -115,9 +115,9 @@ namespace Games
         /// <summary>
         /// Exact string match; anything else, including " 1", maps to Medium.
         /// </summary>
-        private Difficulty GetDifficulty(string tempDifficulty)
+        private Difficulty GetDifficulty(string difficultyString)
         {
-            switch (tempDifficulty)
+            switch (difficultyString)
             {
                 case "0":
                     return Difficulty.Easy;
