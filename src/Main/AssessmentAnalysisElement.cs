@@ -95,7 +95,7 @@ namespace Main
                         }
                     }
                     //Sorts the list.
-                    SortsStabilometryList(result);
+                    SortStabilometryList(result);
                     break;
 
                 case AssessmentType.LimitsOfStability:
@@ -195,7 +195,7 @@ namespace Main
         }
 
         //Sorts Stabilometry special list, since it needs 2 parameters.
-        private void SortsStabilometryList(List<int[]> list)
+        private void SortStabilometryList(List<int[]> list)
         {
             for (int i = 0; i < list.Count; i++)
             {

@@ -17,20 +17,20 @@ namespace Main
 
         public AssessmentAnalysisResults(string webResult)
         {
-            data = GetSortedTherapyAnalysisList(webResult);
+            data = GetSortedAssessmentAnalysisList(webResult);
         }
 
-        private List<AssessmentAnalysisElement> GetSortedTherapyAnalysisList(string webResult)
+        private List<AssessmentAnalysisElement> GetSortedAssessmentAnalysisList(string webResult)
         {
             List<AssessmentAnalysisElement> list = new List<AssessmentAnalysisElement>();
 
             // Every type gets an element even without data, so GetResults finds any defined type
             // except None.
-            foreach (AssessmentType scenario in System.Enum.GetValues(typeof(AssessmentType)))
+            foreach (AssessmentType type in System.Enum.GetValues(typeof(AssessmentType)))
             {
-                if (scenario != AssessmentType.None)
+                if (type != AssessmentType.None)
                 {
-                    list.Add(new AssessmentAnalysisElement(scenario));
+                    list.Add(new AssessmentAnalysisElement(type));
                 }
             }
 
