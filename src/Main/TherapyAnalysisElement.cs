@@ -67,10 +67,10 @@ namespace Main
         //Returns the last date time played on a mode.
         public DateTime GetLastDateTime(DeviceMode deviceMode = DeviceMode.None)
         {
-            SessionResult tmp = GetLastSession(deviceMode);
-            if (tmp != null)
+            SessionResult lastSession = GetLastSession(deviceMode);
+            if (lastSession != null)
             {
-                return tmp.GetDateTime();
+                return lastSession.GetDateTime();
             }
             Debug.LogError(string.Format("There were no results for mode {0}.", deviceMode));
             // MinValue loses every "later than" comparison, so an empty mode never wins on
@@ -134,7 +134,7 @@ namespace Main
                     break;
             }
             // A mode with no sessions gives 0/0 in float, which is NaN.
-            return (float)GetTotalScore(deviceMode) / (float)list.Count;
+            return (float)GetTotalScore(deviceMode) / list.Count;
         }
 
         //Get the avarage time for a specific mode.
@@ -152,7 +152,7 @@ namespace Main
             }
             // 125 s over 2 sessions gives 62.5. A mode with no sessions gives 0/0 in float, which
             // is NaN.
-            return (float)GetTotalPlayedTime(deviceMode) / (float)list.Count;
+            return (float)GetTotalPlayedTime(deviceMode) / list.Count;
         }
 
         //Returns the total number of sessions for a specific mode.

@@ -123,10 +123,10 @@ namespace Main
             int maxTimePlayed = 0;
             foreach (TherapyAnalysisElement elem in data)
             {
-                int tmp = elem.GetTotalPlayedTime(mode);
-                if (tmp > maxTimePlayed)
+                int timePlayed = elem.GetTotalPlayedTime(mode);
+                if (timePlayed > maxTimePlayed)
                 {
-                    maxTimePlayed = tmp;
+                    maxTimePlayed = timePlayed;
                 }
             }
             //Returns the therapies with max time played.
@@ -143,10 +143,10 @@ namespace Main
             int maxNumberOfSessions = 0;
             foreach (TherapyAnalysisElement elem in maxTimePlayedElements)
             {
-                int tmp = elem.Count(mode);
-                if (tmp > maxNumberOfSessions)
+                int numberOfSessions = elem.Count(mode);
+                if (numberOfSessions > maxNumberOfSessions)
                 {
-                    maxNumberOfSessions = tmp;
+                    maxNumberOfSessions = numberOfSessions;
                 }
             }
             //Gets the elements with the max number of sessions.
@@ -203,7 +203,6 @@ namespace Main
         //Returns last session data for a scenario and a mode.
         public SessionResult GetLastSessionData(TherapyScenarios scenario, DeviceMode mode)
         {
-            SessionResult result = null;
             foreach (TherapyAnalysisElement element in data)
             {
                 // Returns null when the scenario has no bucket or no session in the mode.
@@ -212,7 +211,7 @@ namespace Main
                     return element.GetLastSession(mode);
                 }
             }
-            return result;
+            return null;
         }
 
         //Returns last session data for a mode.
