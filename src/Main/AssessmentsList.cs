@@ -128,16 +128,16 @@ namespace Main
             List<AssessmentType> filteredList = new List<AssessmentType>();
 
             // Iterate through all assessments, get their localized name, and check if it matches the search term
-            foreach (var ass in allAssessments)
+            foreach (var assessment in allAssessments)
             {
-                string uniqueID = ass.ToString(); // This is the key we used in the localization dictionary
+                string uniqueID = assessment.ToString(); // This is the key we used in the localization dictionary
 
                 // An assessment with no dictionary entry is left out, not shown under its enum
                 // name.
                 if (assessmentIdToLocalizedName.TryGetValue(uniqueID, out string localizedName)) {
                      // Simple case-insensitive check: does the localized name contain the search term?
                      if (localizedName.ToLower().Contains(searchTerm)) {
-                         filteredList.Add(ass);
+                         filteredList.Add(assessment);
                      }
                 }
             }
@@ -249,12 +249,12 @@ namespace Main
             button.onClick.AddListener(() => { OpenScene(sceneToOpen); });
         }
 
-        private void OpenScene(string SceneName)
+        private void OpenScene(string sceneName)
         {
             // The assessment scene is added on top of the menu scene, which stays loaded; the menu
             // camera is turned off first.
             Control.LocationPointer.menuController.EnableCamera(false);
-            SceneManager.LoadSceneAsync(SceneName, LoadSceneMode.Additive);
+            SceneManager.LoadSceneAsync(sceneName, LoadSceneMode.Additive);
         }
     }
 }
