@@ -35,7 +35,6 @@ namespace Main
         // Listing all patients
         private void FillPatients()
         {
-            var clinId = DBManager.clinicianID;
             LocationPointer.connectionTimeoutHandler.ListPatients(HandlePatientList, DBManager.institutionID, transform.parent.parent, "KNEQ0001");
         }
 
@@ -77,9 +76,9 @@ namespace Main
             }
             _column = new List<GameObject>();
             _columnCounter = -1;
-            // x counts only matches, so columns are filled with matches alone; seven matches give
+            // matchCount counts only matches, so columns hold matches alone; seven matches give
             // columns of 3, 3 and 1.
-            int x = 0;
+            int matchCount = 0;
             for (int i = 0; i < currentPatientList.Count; i++)
             {
                 // Check if search matches
@@ -89,7 +88,7 @@ namespace Main
                     continue;
                 }
 
-                if (x % 3 == 0)
+                if (matchCount % 3 == 0)
                 {
                     _columnCounter++;
                     _column.Add(Instantiate(patientColumn, verticalPatientsLayout.transform));
@@ -99,11 +98,11 @@ namespace Main
                 
                 // Assign needed data
                 patientButton.SetData(currentPatientList[i]);
-                x++;
+                matchCount++;
             }
             
             // Only should occur after the successful search change
-            _noPatientsText.SetActive(x <= 0);
+            _noPatientsText.SetActive(matchCount <= 0);
         }
     }
 }

@@ -129,12 +129,12 @@ namespace Main
             _scenarioButtonsList = new List<TEScenarioButton>();
 
             var implementedScenarios = ScenarioInformation.GetImplementedScenarios();
-            var str = searchField.text;
+            var searchText = searchField.text;
             foreach (var scenario in implementedScenarios)
             {
                 // Case-insensitive substring match against the localized name, so results depend
                 // on the current language.
-                if (!(ScenarioInformation.GetLocalizedScenarioName(scenario).IndexOf(str,System.StringComparison.OrdinalIgnoreCase) >= 0)) continue;
+                if (!(ScenarioInformation.GetLocalizedScenarioName(scenario).IndexOf(searchText,System.StringComparison.OrdinalIgnoreCase) >= 0)) continue;
                 // Re-arrange into columns
                 if (childCounter % 3 == 0)
                 {

@@ -147,11 +147,11 @@ namespace Main
                             TherapyProgramButton newCard = newCardGO.GetComponent<TherapyProgramButton>();
                             if (newCard != null)
                             {
-                                TherapyProgram go = new TherapyProgram(
+                                TherapyProgram program = new TherapyProgram(
                                 tpListElement[0], tpListElement[1], tpListElement[2], tpListElement[3],
                                 tpListElement[4], tpListElement[5], tpListElement[6], tpListElement[7],
                                 tpListElement[8]);
-                                newCard.SetData(go);
+                                newCard.SetData(program);
                             }
                             else
                             {
@@ -183,7 +183,7 @@ namespace Main
 
             foreach (Transform child in verticalTpLayout.transform) Destroy(child.gameObject);
             _column = new List<GameObject>(); _columnCounter = -1;
-            int cardsPlacedInCurrentColumn = 0;
+            int cardsPlaced = 0;
 
             // The empty-list text appears only when no entries are stored. A search that matches
             // nothing leaves the area empty without it.
@@ -203,7 +203,7 @@ namespace Main
 
                 // Counted by cards actually placed, so matches fill columns two at a time
                 // regardless of where they sit in the stored list.
-                if (cardsPlacedInCurrentColumn % 2 == 0)
+                if (cardsPlaced % 2 == 0)
                 {
                     _columnCounter++;
                     if (therapyProgramColumn != null)
@@ -229,12 +229,12 @@ namespace Main
                             TherapyProgramButton newCard = newCardGO.GetComponent<TherapyProgramButton>();
                             if (newCard != null)
                             {
-                                TherapyProgram go = new TherapyProgram(
+                                TherapyProgram program = new TherapyProgram(
                                     tp[0], tp[1], tp[2], tp[3],
                                     tp[4], tp[5], tp[6], tp[7],
                                     tp[8]);
-                                newCard.SetData(go);
-                                cardsPlacedInCurrentColumn++;
+                                newCard.SetData(program);
+                                cardsPlaced++;
                             }
                         }
                     }

@@ -85,7 +85,7 @@ namespace Main
             }
             _column = new List<GameObject>();
             _columnCounter = -1;
-            int aux = 0;
+            int matchCount = 0;
             _scenarioButtonsList = new List<TherapyScenarioButton>();
 
             var implementedScenarios = Control.ScenarioInformation.GetImplementedScenarios();
@@ -102,7 +102,7 @@ namespace Main
                 {
                     // Counts matches rather than scenario positions, so columns fill four at a
                     // time.
-                    if (aux % 4 == 0)
+                    if (matchCount % 4 == 0)
                     {
                         _columnCounter++;
                         _column.Add(Instantiate(therapyScenarioColumn, verticalTsLayout.transform));
@@ -115,7 +115,7 @@ namespace Main
                     // again after a search.
                     newScenario.SetClickable(Control.LocationPointer.qTCommunication.deviceMode);
                     _scenarioButtonsList.Add(newScenario);
-                    aux++;
+                    matchCount++;
                 }
             }
         }
