@@ -45,7 +45,7 @@ namespace Main
         {
             string id = LocationPointer.currentPatient.id;
             if (!DBManager.IsOfflineModeActive) { // Only fetch session numbers if online
-                LocationPointer.connectionTimeoutHandler.GetNumberOfAssessmentSessions(CheckAssesmentSessionNumber, id, transform.parent);
+                LocationPointer.connectionTimeoutHandler.GetNumberOfAssessmentSessions(CheckAssessmentSessionNumber, id, transform.parent);
                 LocationPointer.connectionTimeoutHandler.GetNumberOfTherapySessions(CheckTherapySessionNumber, id, transform.parent);
             }
         }
@@ -134,7 +134,7 @@ namespace Main
         #endregion
         #region Session History Callbacks
 
-        private void CheckAssesmentSessionNumber(string value)
+        private void CheckAssessmentSessionNumber(string value)
         {
             // Only the first tab-separated field is read. "3\t..." gives 3, and unparsable text
             // gives 0. A zero count is still stored on the patient.
