@@ -54,15 +54,13 @@ namespace Main.Reporting
                 eyesClosedSoft.Add(GetStabilometryData(elems[3], selectedDataListIndex));
             }
 
-            ChartUtil.Series[] series = new ChartUtil.Series[]
+            return new ChartUtil.Series[]
             {
                 new ChartUtil.Series { name = stringTable.GetEntry("Legend_Stabilometry_HardSurfaceEyesOpen").GetLocalizedString(), show = true, colorIndex = 0, data = eyesOpenHard },
                 new ChartUtil.Series { name = stringTable.GetEntry("Legend_Stabilometry_HardSurfaceEyesClosed").GetLocalizedString(), show = true, colorIndex = 1, data = eyesClosedHard },
                 new ChartUtil.Series { name = stringTable.GetEntry("Legend_Stabilometry_SoftSurfaceEyesOpen").GetLocalizedString(), show = true, colorIndex = 2, data = eyesOpenSoft },
                 new ChartUtil.Series { name = stringTable.GetEntry("Legend_Stabilometry_SoftSurfaceEyesClosed").GetLocalizedString(), show = true, colorIndex = 3, data = eyesClosedSoft }
             };
-
-            return series;
         }
 
         private static ChartUtil.Data GetStabilometryData(AssessmentElement elem, int selectedDataListIndex)
@@ -98,8 +96,7 @@ namespace Main.Reporting
                     // Otherwise add an empty point
                     if (scores.Count > i)
                     {
-                        float scoreValue = scores[i].results[selectedDataListIndex];
-                        sets[i].Add(new ChartUtil.Data(scoreValue));
+                        sets[i].Add(new ChartUtil.Data(scores[i].results[selectedDataListIndex]));
                     }
                     else
                     {
@@ -116,12 +113,10 @@ namespace Main.Reporting
                 data = sets[0]
             };
 
-            ChartUtil.Series[] series = new ChartUtil.Series[]
+            return new ChartUtil.Series[]
             {
                 measurementSeries
             };
-
-            return series;
         }
 
         private static ChartUtil.Series[] AddmCTSIBResults(List<AssessmentAnalysisSessionResult> results, int selectedDataListIndex, StringTable stringTable)
@@ -152,12 +147,10 @@ namespace Main.Reporting
                 data = scoreResults,
             };
 
-            ChartUtil.Series[] series = new ChartUtil.Series[]
+            return new ChartUtil.Series[]
             {
                 scoreSeries
             };
-
-            return series;
         }
 
         private static ChartUtil.Series[] AddSymmetryResults(List<AssessmentAnalysisSessionResult> results, StringTable stringTable)
@@ -174,81 +167,73 @@ namespace Main.Reporting
                 rightResults.Add(new ChartUtil.Data(symmetry.results[1]));
             }
 
-            ChartUtil.Series[] series = new ChartUtil.Series[]
+            return new ChartUtil.Series[]
             {
                 new ChartUtil.Series { name = stringTable.GetEntry("Legend_Symmetry_LeftData").GetLocalizedString(), show = true, colorIndex = 0, data = leftResults },
                 new ChartUtil.Series { name = stringTable.GetEntry("Legend_Symmetry_RightData").GetLocalizedString(), show = true, colorIndex = 1, data = rightResults },
             };
-
-            return series;
         }
 
-        private static ChartUtil.Series[] AddSteppingResults(List<AssessmentAnalysisSessionResult> results, int selectedDataList, StringTable stringTable)
+        private static ChartUtil.Series[] AddSteppingResults(List<AssessmentAnalysisSessionResult> results, int selectedDataListIndex, StringTable stringTable)
         {
             var scoreResults = new List<ChartUtil.Data>();
 
             foreach (var result in results)
             {
-                var tempo = result.GetSteppingResults();
-                scoreResults.Add(new ChartUtil.Data(tempo.results[selectedDataList]));
+                var stepping = result.GetSteppingResults();
+                scoreResults.Add(new ChartUtil.Data(stepping.results[selectedDataListIndex]));
             }
 
             var scoreSeries = new ChartUtil.Series
             {
-                name = selectedDataList == 0 ? stringTable.GetEntry("Legend_Stepping_Tempo").GetLocalizedString() : stringTable.GetEntry("Legend_Stepping_NumberOfSteps").GetLocalizedString(),
+                name = selectedDataListIndex == 0 ? stringTable.GetEntry("Legend_Stepping_Tempo").GetLocalizedString() : stringTable.GetEntry("Legend_Stepping_NumberOfSteps").GetLocalizedString(),
                 show = true,
                 colorIndex = 0,
                 data = scoreResults,
             };
 
-            ChartUtil.Series[] series = new ChartUtil.Series[]
+            return new ChartUtil.Series[]
             {
                 scoreSeries
             };
-
-            return series;
         }
 
         private static ChartUtil.Series[] AddFiveTimesSitToStandResults(List<AssessmentAnalysisSessionResult> results, StringTable stringTable)
         {
-            var leftResults = new List<ChartUtil.Data>();
+            var timeResults = new List<ChartUtil.Data>();
 
             foreach (var result in results)
             {
-                var symmetry = result.GetFiveTimesSitToStandResults();
+                var sitToStand = result.GetFiveTimesSitToStandResults();
                 // Only results[0] is plotted, and it needs at least one entry.
-                leftResults.Add(new ChartUtil.Data(symmetry.results[0]));
+                timeResults.Add(new ChartUtil.Data(sitToStand.results[0]));
             }
 
-            ChartUtil.Series[] series = new ChartUtil.Series[]
+            return new ChartUtil.Series[]
             {
-                new ChartUtil.Series { name = stringTable.GetEntry("Legend_FTSTS_Time").GetLocalizedString(), show = true, colorIndex = 0, data = leftResults },
+                new ChartUtil.Series { name = stringTable.GetEntry("Legend_FTSTS_Time").GetLocalizedString(), show = true, colorIndex = 0, data = timeResults },
             };
-
-            return series;
         }
 
         private static ChartUtil.Series[] AddROMCOPResults(List<AssessmentAnalysisSessionResult> results, StringTable stringTable)
         {
-            var leftResults = new List<ChartUtil.Data>();
-            var rightResults = new List<ChartUtil.Data>();
+            var mlResults = new List<ChartUtil.Data>();
+            var apResults = new List<ChartUtil.Data>();
 
             foreach (var result in results)
             {
-                var symmetry = result.GetROMCOPResults();
+                var romcop = result.GetROMCOPResults();
                 // results[0] feeds the ML series and results[1] feeds the AP series, matching the
                 // legend keys.
-                leftResults.Add(new ChartUtil.Data(symmetry.results[0]));
-                rightResults.Add(new ChartUtil.Data(symmetry.results[1]));
+                mlResults.Add(new ChartUtil.Data(romcop.results[0]));
+                apResults.Add(new ChartUtil.Data(romcop.results[1]));
             }
 
-            ChartUtil.Series[] series = new ChartUtil.Series[]
+            return new ChartUtil.Series[]
             {
-                new ChartUtil.Series { name = stringTable.GetEntry("Legend_ROMCOP_MLData").GetLocalizedString(), show = true, colorIndex = 0, data = leftResults },
-                new ChartUtil.Series { name = stringTable.GetEntry("Legend_ROMCOP_APData").GetLocalizedString(), show = true, colorIndex = 1, data = rightResults },
+                new ChartUtil.Series { name = stringTable.GetEntry("Legend_ROMCOP_MLData").GetLocalizedString(), show = true, colorIndex = 0, data = mlResults },
+                new ChartUtil.Series { name = stringTable.GetEntry("Legend_ROMCOP_APData").GetLocalizedString(), show = true, colorIndex = 1, data = apResults },
             };
-
-            return series;
         }
     }
 }
