@@ -81,8 +81,7 @@ namespace Main.Reporting
             }
             // Sorting by name fixes the bar order. ConfigureChartForOverview assigns x positions
             // from this order.
-            overviewData = overviewData.OrderBy(d => d.GameName).ToList();
-            return overviewData;
+            return overviewData.OrderBy(d => d.GameName).ToList();
         }
 
         /// <summary>
@@ -188,19 +187,19 @@ namespace Main.Reporting
         /// </summary>
         public static void AddResultsOfROMCOP(List<AssessmentAnalysisSessionResult> relevantResults, ChartUtil.Chart displayChart, string[] names)
         {
-            List<ChartUtil.Data> minData = new List<ChartUtil.Data>();
-            List<ChartUtil.Data> maxData = new List<ChartUtil.Data>();
+            List<ChartUtil.Data> mlData = new List<ChartUtil.Data>();
+            List<ChartUtil.Data> apData = new List<ChartUtil.Data>();
             foreach (AssessmentAnalysisSessionResult session in relevantResults)
             {
                 AssessmentElement assessmentElement = session.GetROMCOPResults();
-                minData.Add(new ChartUtil.Data(assessmentElement.results[0]));
-                maxData.Add(new ChartUtil.Data(assessmentElement.results[1]));
+                mlData.Add(new ChartUtil.Data(assessmentElement.results[0]));
+                apData.Add(new ChartUtil.Data(assessmentElement.results[1]));
             }
 
-            ChartUtil.Series series = new ChartUtil.Series { name = names[0], show = true, colorIndex = 0, data = minData };
+            ChartUtil.Series series = new ChartUtil.Series { name = names[0], show = true, colorIndex = 0, data = mlData };
             displayChart.chartData.series.Add(series);
             // A separate color index keeps the second series visually distinct from the first.
-            series = new ChartUtil.Series { name = names[1], show = true, colorIndex = 1, data = maxData };
+            series = new ChartUtil.Series { name = names[1], show = true, colorIndex = 1, data = apData };
             displayChart.chartData.series.Add(series);
         }
     }
