@@ -21,12 +21,12 @@ namespace Main.Reporting
         {
             UnityEngine.Localization.Tables.StringTable stringTable = LocalizationSettings.StringDatabase
                 .GetTable("MivanixLanguagesTable");
-            string second_unit = stringTable.GetEntry("Result_Value_Seconds").GetLocalizedString();
+            string secondUnit = stringTable.GetEntry("Result_Value_Seconds").GetLocalizedString();
 
-            string percentage_unit = stringTable.GetEntry("Result_Deg_Per_Sec").GetLocalizedString();
+            string degreesPerSecondUnit = stringTable.GetEntry("Result_Deg_Per_Sec").GetLocalizedString();
 
-            _avgReactionTime.text = $"{element.results[0]:F1} {second_unit}";
-            _avgMovementVelocity.text = $"{element.results[1]:F1} {percentage_unit}";
+            _avgReactionTime.text = $"{element.results[0]:F1} {secondUnit}";
+            _avgMovementVelocity.text = $"{element.results[1]:F1} {degreesPerSecondUnit}";
             _avgEndpointExcursion.text = $"{element.results[2]:F1}%";
             _avgMaximumEndpointExcursion.text = $"{element.results[3]:F1}%";
             _avgDirectionControl.text = $"{element.results[4]:F1}%";

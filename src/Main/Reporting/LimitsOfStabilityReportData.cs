@@ -44,7 +44,7 @@ namespace Main.Reporting
         {
             // GetEntry returns null for a key that is not in the table, so a missing label throws
             // here rather than printing a blank.
-            string limitLowercase = stringTable.GetEntry("Label_Limit").GetLocalizedString();
+            string limitLabel = stringTable.GetEntry("Label_Limit").GetLocalizedString();
             int percentage;
             // Code 2 maps to 75% and code 3 to 100%. Every other value, including 0, 1 and
             // negatives, falls back to 50%. For example, 3 gives "<label> : 100%".
@@ -61,48 +61,48 @@ namespace Main.Reporting
                     break;
             }
 
-            return $"{limitLowercase} : {percentage}%";
+            return $"{limitLabel} : {percentage}%";
         }
 
         private string GetAverageRTString(float averageRTValue, StringTable stringTable)
         {
-            string averageReactionTimeLowercase = stringTable.GetEntry("Label_Result_Average_RT").GetLocalizedString();
+            string averageReactionTimeLabel = stringTable.GetEntry("Label_Result_Average_RT").GetLocalizedString();
             // Two decimals, with an exact midpoint rounded away from zero, so 0.125 becomes 0.13.
             // Here the unit is appended with no space, unlike the other lines.
             float averageReactionTime = (float)Math.Round(averageRTValue, 2, MidpointRounding.AwayFromZero);
             string averageReactionTimeUnit = stringTable.GetEntry("Result_Value_Seconds").GetLocalizedString();
-            return $"{averageReactionTimeLowercase} {averageReactionTime}{averageReactionTimeUnit}";
+            return $"{averageReactionTimeLabel} {averageReactionTime}{averageReactionTimeUnit}";
         }
 
         private string GetAverageMVLString(float averageMVLValue, StringTable stringTable)
         {
-            string averageMaxVelocityLowercase = stringTable.GetEntry("Label_Result_Average_MVL").GetLocalizedString();
+            string averageMaxVelocityLabel = stringTable.GetEntry("Label_Result_Average_MVL").GetLocalizedString();
             float averageMaxVelocity = (float)Math.Round(averageMVLValue, 2, MidpointRounding.AwayFromZero);
             string averageMaxVelocityUnit = stringTable.GetEntry("Result_Deg_Per_Sec").GetLocalizedString();
-            return $"{averageMaxVelocityLowercase} {averageMaxVelocity} {averageMaxVelocityUnit}";
+            return $"{averageMaxVelocityLabel} {averageMaxVelocity} {averageMaxVelocityUnit}";
         }
 
         private string GetAverageEPEString(float averageEPEValue, StringTable stringTable)
         {
-            string averageEndPointExcursionLowercase = stringTable.GetEntry("Label_Result_Average_EPE").GetLocalizedString();
+            string averageEndPointExcursionLabel = stringTable.GetEntry("Label_Result_Average_EPE").GetLocalizedString();
             // The value is printed as a percentage as it stands, with no scaling: 87.456 becomes
             // "87.46%".
             float averageEndPointExcursionPercentage = (float)Math.Round(averageEPEValue, 2, MidpointRounding.AwayFromZero);
-            return $"{averageEndPointExcursionLowercase} {averageEndPointExcursionPercentage}%";
+            return $"{averageEndPointExcursionLabel} {averageEndPointExcursionPercentage}%";
         }
 
         private string GetAverageMXEString(float averageMXEValue, StringTable stringTable)
         {
-            string averageMaxExcursionLowercase = stringTable.GetEntry("Label_Result_Average_MXE").GetLocalizedString();
+            string averageMaxExcursionLabel = stringTable.GetEntry("Label_Result_Average_MXE").GetLocalizedString();
             float averageMaxExcursionPercentage = (float)Math.Round(averageMXEValue, 2, MidpointRounding.AwayFromZero);
-            return $"{averageMaxExcursionLowercase} {averageMaxExcursionPercentage}%";
+            return $"{averageMaxExcursionLabel} {averageMaxExcursionPercentage}%";
         }
 
         private string GetAverageDCLString(float averageDCLValue, StringTable stringTable)
         {
-            string averageDirectionalControlLowercase = stringTable.GetEntry("Label_Result_Average_DCL").GetLocalizedString();
+            string averageDirectionalControlLabel = stringTable.GetEntry("Label_Result_Average_DCL").GetLocalizedString();
             float averageDirectionalControlPercentage = (float)Math.Round(averageDCLValue, 2, MidpointRounding.AwayFromZero);
-            return $"{averageDirectionalControlLowercase} {averageDirectionalControlPercentage}%";
+            return $"{averageDirectionalControlLabel} {averageDirectionalControlPercentage}%";
         }
     }
 }
