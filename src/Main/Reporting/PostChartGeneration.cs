@@ -16,10 +16,10 @@ namespace Main.Reporting
         private bool _enableScrollTillEnd;
 
         /// <summary>
-        /// Once set, this stays true, so Update keeps calling DrawRectDisabler every frame. That
+        /// Once set, this stays true, so Update keeps calling DataRectDisabler every frame. That
         /// covers the case where the chart child does not exist yet.
         /// </summary>
-        private bool _disableDrawRect;
+        private bool _disableDataRect;
         private GameObject _dataRectObject;
 
         private void Awake()
@@ -32,8 +32,8 @@ namespace Main.Reporting
             if (_enableDataRectDeactivation)
             { 
             //Deactivate Data Rect
-                _disableDrawRect = true;
-                DrawRectDisabler();
+                _disableDataRect = true;
+                DataRectDisabler();
             }
             if (_enableScrollTillEnd)
             { 
@@ -45,12 +45,12 @@ namespace Main.Reporting
         private void Update()
         {
             //Deactive DataRect after first frame
-            DrawRectDisabler();
+            DataRectDisabler();
         }
 
-        private void DrawRectDisabler()
+        private void DataRectDisabler()
         {
-            if (_disableDrawRect)
+            if (_disableDataRect)
             {
                 //Running till DataRect is deactivated after formation of chart.
                 if ((_dataRectObject == null || _dataRectObject.activeSelf))

@@ -111,10 +111,10 @@ namespace Main.Reporting
             // scrolls. 5 categories gives 500, which is raised to 900 so the chart always fills
             // the viewport.
             float containerWidth = _scrollRect.rect.width;
-            float adjestedWidth = Mathf.Max(chartWidth, containerWidth);
+            float adjustedWidth = Mathf.Max(chartWidth, containerWidth);
 
             // Update the calculated width in the chart
-            _chartContent.GetComponent<RectTransform>().SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, adjestedWidth);
+            _chartContent.GetComponent<RectTransform>().SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, adjustedWidth);
         }
 
         private void UpdateCharts()
@@ -188,7 +188,7 @@ namespace Main.Reporting
             _chartContent.UpdateChart();
             _chartGrid.UpdateChart();
 
-            // Deactivate the DrawRect and scroll the chart to the end once it has been generated.
+            // Deactivate the DataRect and scroll the chart to the end once it has been generated.
             _correctScrollSize = true;
 
             // Runs after UpdateChart so hiding the DataRect and scrolling to the end act on the

@@ -95,13 +95,13 @@ namespace Main.Reporting
         /// <summary>
         /// Shown only for conditions present in the payload.
         /// </summary>
-        private void SetTimeText(TextMeshProUGUI text, StabilometryPayloadElement palyoadElement)
+        private void SetTimeText(TextMeshProUGUI text, StabilometryPayloadElement payloadElement)
         {
             text.gameObject.SetActive(true);
             // results needs at least 6 entries and parameters at least 3, or this throws. F0
             // rounds, so 23.6 and 30 with a suffix of "s" render as "24s/30s".
-            float seconds = palyoadElement.results[5];
-            float max = palyoadElement.parameters[2];
+            float seconds = payloadElement.results[5];
+            float max = payloadElement.parameters[2];
             string secondsText = LocalizationSettings.StringDatabase.GetTable("MivanixLanguagesTable").GetEntry("Result_Value_Seconds").GetLocalizedString();
             text.text = $"{seconds:F0}{secondsText}/{max:F0}{secondsText}";
         }
