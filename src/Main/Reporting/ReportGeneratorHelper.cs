@@ -17,7 +17,7 @@ namespace Main.Reporting
         /// <summary>
         /// Looked up on each use, so it follows the selected language.
         /// </summary>
-        private static StringTable _stringTable => (StringTable) LocalizationSettings.StringDatabase.GetTable("MivanixLanguagesTable");
+        private static StringTable _stringTable => LocalizationSettings.StringDatabase.GetTable("MivanixLanguagesTable");
 
         // Styling Constants
         private static readonly float SectionPadding = 10f;
@@ -101,7 +101,7 @@ namespace Main.Reporting
             if (webResult == null || webResult.Length == 0)
                 return 0;
 
-            var dict = new Dictionary<int, int>();
+            var scenarioCounts = new Dictionary<int, int>();
 
             foreach (var plainTextDataRow in webResult)
             {
@@ -114,22 +114,22 @@ namespace Main.Reporting
                 if (fields.Length  == 0 || !int.TryParse(fields[0], out var scenarioIdx))
                     continue;
 
-                if (dict.ContainsKey(scenarioIdx))
+                if (scenarioCounts.ContainsKey(scenarioIdx))
                 {
-                    dict[scenarioIdx] += 1;
+                    scenarioCounts[scenarioIdx] += 1;
                 }
                 else
                 {
-                    dict[scenarioIdx] = 1;
+                    scenarioCounts[scenarioIdx] = 1;
                 }
             }
 
             // A result of 0 for no usable rows cannot be told apart from scenario 0.
-            if (dict.Count == 0) return 0;
+            if (scenarioCounts.Count == 0) return 0;
 
             // Ties are broken by the dictionary's enumeration order, because OrderByDescending
             // keeps that order among equal counts.
-            return dict.OrderByDescending(kv => kv.Value).First().Key;
+            return scenarioCounts.OrderByDescending(kv => kv.Value).First().Key;
         }
 
         /// <summary>
@@ -238,21 +238,21 @@ namespace Main.Reporting
         /// <summary>
         /// Adds a stabilometry measurement section with result for up to 4 measurements
         /// </summary>
-        public static void AddStabilometryMeasurementElement(IContainer container, in ReportData _reportData, StabilometryReportData measurementData, ReportImageData.StabilometryImageData imageData, string title, string measurementDate)
+        public static void AddStabilometryMeasurementElement(IContainer container, in ReportData reportData, StabilometryReportData measurementData, ReportImageData.StabilometryImageData imageData, string title, string measurementDate)
         {
             // When data is missing, the method returns before the frame is drawn, so the container
             // is left empty.
-            if (_reportData == null || imageData == null || measurementData == null)
+            if (reportData == null || imageData == null || measurementData == null)
             {
                 Debug.LogWarning("Stabilometry Measurement Data missing");
                 return;
             }
             // The logos are copied into locals because an `in` parameter cannot be captured by the
             // lambdas below.
-            var eyesOpenBytes = _reportData.eyesOpenLogo;
-            var eyesClosedBytes = _reportData.eyesClosedLogo;
-            var hardSurfaceBytes = _reportData.hardSurfaceLogo;
-            var softSurfaceBytes = _reportData.softSurfaceLogo;
+            var eyesOpenBytes = reportData.eyesOpenLogo;
+            var eyesClosedBytes = reportData.eyesClosedLogo;
+            var hardSurfaceBytes = reportData.hardSurfaceLogo;
+            var softSurfaceBytes = reportData.softSurfaceLogo;
             
             ComposeSectionBorderWithLabels(container, content =>
             {
@@ -336,14 +336,14 @@ namespace Main.Reporting
         /// <summary>
         /// Adds a legend for stabilometry results
         /// </summary>
-        public static void AddStabilometryLegend(IContainer container, in ReportData _reportData)
+        public static void AddStabilometryLegend(IContainer container, in ReportData reportData)
         {
             // The logos are copied into locals because an `in` parameter cannot be captured by the
             // lambda passed to the section border.
-            var eyesOpenBytes = _reportData.eyesOpenLogo;
-            var eyesClosedBytes = _reportData.eyesClosedLogo;
-            var hardSurfaceBytes = _reportData.hardSurfaceLogo;
-            var softSurfaceBytes = _reportData.softSurfaceLogo;
+            var eyesOpenBytes = reportData.eyesOpenLogo;
+            var eyesClosedBytes = reportData.eyesClosedLogo;
+            var hardSurfaceBytes = reportData.hardSurfaceLogo;
+            var softSurfaceBytes = reportData.softSurfaceLogo;
             ComposeSectionBorderWithLabels(container, content =>
             {
                 content.Padding(SectionPadding).Column(column =>
