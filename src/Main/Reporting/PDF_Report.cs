@@ -177,10 +177,10 @@ namespace Main.Reporting
                 }
 
                 // Add a section to list all the assessmnets completed during the session
-                List<string> assessmnsetsCompleted = _reportData.assessmnets.GetCompletedAssessments();
+                List<string> assessmentsCompleted = _reportData.assessmnets.GetCompletedAssessments();
                 ReportGeneratorHelper.AddCompletedAssessmentsElement(column.Item(),
                     _stringTable.GetEntry("PDF_Report_Assessments_Completed").GetLocalizedString(),
-                    assessmnsetsCompleted);
+                    assessmentsCompleted);
                 column.Item().PaddingBottom(SpacingLarge);
 
 				// Overview Section

@@ -88,7 +88,7 @@ namespace Main.Reporting
 
         private void TherapyParser(string webResult) {
             TherapyAnalysisResults results = new TherapyAnalysisResults(webResult);
-            int COPTrainingDurationinSeconds = 0;
+            int COPTrainingDurationInSeconds = 0;
             int TiltTrainingDurationInSeconds = 0;
             // A null result or session list leaves both totals at 0. They are still formatted and
             // the flag is still cleared, so ready is not blocked.
@@ -97,7 +97,7 @@ namespace Main.Reporting
                     // Seconds are summed per mode, so COP sessions of 120 and 300 give 420.
                     // Sessions in any other mode are logged and left out of both totals.
                     if (session.mivanixMode == (int)DeviceMode.Force) {
-                        COPTrainingDurationinSeconds += session.timePlayed;
+                        COPTrainingDurationInSeconds += session.timePlayed;
                     } else if (session.mivanixMode == (int)DeviceMode.Tilt) {
                         TiltTrainingDurationInSeconds += session.timePlayed;
                     } else {
@@ -105,7 +105,7 @@ namespace Main.Reporting
                     }
                 }
             }
-            COPTrainingDuration = Control.EllevikMathf.FormatReportDuration(COPTrainingDurationinSeconds);
+            COPTrainingDuration = Control.EllevikMathf.FormatReportDuration(COPTrainingDurationInSeconds);
             TiltTrainingDuration = Control.EllevikMathf.FormatReportDuration(TiltTrainingDurationInSeconds);
             // Cleared only after both duration strings are assigned, so a ready report never
             // carries stale durations.
