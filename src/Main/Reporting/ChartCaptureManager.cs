@@ -633,7 +633,6 @@ namespace Main.Reporting
                 capturedTexture.Apply();
                 RenderTexture.active = null;
                 chartCaptureCamera.enabled = false;
-                chartCaptureCamera.enabled = false;
 
                 capturedBytes = capturedTexture.EncodeToPNG();
                 // A Texture2D is a Unity object that is not freed by garbage collection, so it is

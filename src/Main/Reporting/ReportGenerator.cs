@@ -140,8 +140,6 @@ namespace Main.Reporting
                 null
             );
 
-            _ = LocationPointer.currentPatient.id;
-
             // There is no timeout. The coroutine waits until ReportData sets ready, and the
             // finally block does not run until then.
             yield return new WaitUntil(() => data.ready);
