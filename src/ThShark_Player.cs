@@ -9,7 +9,7 @@ using UnityEngine;
 public class ThShark_Player : MonoBehaviour
 {
     //Move the Shark within the confines of the game
-    float BOARDERS = 1f; //set the boarders for moving
+    float BORDERS = 1f; //set the boarders for moving
     float XLIMIT = 0.05f; //x move limit, from line coordinates
     float speed = 2f;
     /// <summary>
@@ -55,7 +55,7 @@ public class ThShark_Player : MonoBehaviour
         }
 
         moveShark();
-        checkXLimints();
+        checkXLimits();
     }
 
     void moveShark()
@@ -73,7 +73,7 @@ public class ThShark_Player : MonoBehaviour
         float new_x = transform.position.x + mainScript.swimDirection * Input.GetAxis("Horizontal") * speed * Time.deltaTime;
 
         // For losing motion
-        if (newY > BOARDERS || newY < -BOARDERS)
+        if (newY > BORDERS || newY < -BORDERS)
             newY = transform.position.y;
         // Restrict movement on beyond offset lines
         if (new_x > forwardLine.transform.position.x + XLIMIT)
@@ -89,7 +89,7 @@ public class ThShark_Player : MonoBehaviour
     /// Leaving the band shows the line on that side. Past x &gt; -0.9 or x &lt; -1.3, the score
     /// drops by 1 once per second.
     /// </summary>
-    void checkXLimints()
+    void checkXLimits()
     {
         //check x coordinates regarding the direction, if smth then decrease score (damage score)
         if (transform.position.x < showXpoint[1] && transform.position.x > showXpoint[0])
