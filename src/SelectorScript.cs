@@ -72,7 +72,7 @@ public class SelectorScript : MonoBehaviour
             case "cardTheme":
                 return stringTableRef.GetEntry(ReturnCardTheme(value)).GetLocalizedString();
             case "pattern":
-                return stringTableRef.GetEntry(ReturnPatern(value)).GetLocalizedString();
+                return stringTableRef.GetEntry(ReturnPattern(value)).GetLocalizedString();
             case "angle":
                 return "+/- " + value.ToString() + _unit;
             case "disabled":
@@ -85,28 +85,28 @@ public class SelectorScript : MonoBehaviour
     /// <summary>
     /// Maps 1 to 5. Any other value returns "undefined", which is then used as the entry key.
     /// </summary>
-    private static string ReturnPatern(int value)
+    private static string ReturnPattern(int value)
     {
-        string patern = "undefined";
+        string pattern = "undefined";
         switch (value)
         {
             case 1:
-                patern = "Horizontal";
+                pattern = "Horizontal";
                 break;
             case 2:
-                patern = "Vertical";
+                pattern = "Vertical";
                 break;
             case 3:
-                patern = "Circle";
+                pattern = "Circle";
                 break;
             case 4:
-                patern = "8 Horiz.";
+                pattern = "8 Horiz.";
                 break;
             case 5:
-                patern = "8 Vertical";
+                pattern = "8 Vertical";
                 break;
         }
-        return patern;
+        return pattern;
     }
 
     /// <summary>
