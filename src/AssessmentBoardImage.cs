@@ -27,30 +27,30 @@ public class AssessmentBoardImage : MonoBehaviour
 
 	private void SetCorrectImage()
 	{
-        int actionScenario;
+        int imageIndex;
 		// Below 160 picks image 0, 160 to 180 inclusive picks 1, and above 180 picks 2. For
 		// example, 180 gives 1 and 181 gives 2.
 		if (oldSelectorValue < 160)
 		{
-			actionScenario = 0;
+			imageIndex = 0;
 		}
 		else if (oldSelectorValue <= 180)
 		{
-			actionScenario = 1;
+			imageIndex = 1;
 		}
 		else
 		{
-			actionScenario = 2;
+			imageIndex = 2;
 		}
 
 		// Images are toggled only when the band changes, so steps within a band leave them alone.
-		if (selectedImage != actionScenario)
+		if (selectedImage != imageIndex)
 		{
 			for (int i = 0; i < boardImages.Length; i++)
             {
-				boardImages[i].gameObject.SetActive(i == actionScenario);
+				boardImages[i].gameObject.SetActive(i == imageIndex);
             }
 		}
-		selectedImage = actionScenario;
+		selectedImage = imageIndex;
 	}
 }
