@@ -55,8 +55,8 @@ public class ReportBug : MonoBehaviour
         }
 
         // The serial number is a float and is sent as its default string form.
-        float serialInt = Control.LocationPointer.qTCommunication.serialNumber;
-        string serialNum = serialInt.ToString();
+        float serialAsFloat = Control.LocationPointer.qTCommunication.serialNumber;
+        string serialNum = serialAsFloat.ToString();
         Control.LocationPointer.connectionTimeoutHandler.CreateBugReport(BugReported, serialNum, description, transform.parent.parent.parent);
     }
 

@@ -90,8 +90,8 @@ public class RequestService : MonoBehaviour
         // restores the text through CheckServiceStatus.
         if (buttonText != null) buttonText.text = "...";
 
-        float serialInt = Control.LocationPointer.qTCommunication.serialNumber;
-        string serialNum = serialInt.ToString();
+        float serialAsFloat = Control.LocationPointer.qTCommunication.serialNumber;
+        string serialNum = serialAsFloat.ToString();
 
         // Call DBManager to update the device flag
         Control.LocationPointer.connectionTimeoutHandler.UpdateDeviceServiceFlag(
