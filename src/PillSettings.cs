@@ -66,20 +66,18 @@ public class PillSettings : MonoBehaviour
             return;
         }
 
-        StringTable Entry = LocalizationSettings.StringDatabase.GetTable("MivanixLanguagesTable");
+        StringTable table = LocalizationSettings.StringDatabase.GetTable("MivanixLanguagesTable");
 
-        int timePillInt;
         // Whole minutes are shown as "N <minute>", e.g. 120 seconds gives "2 ".
         if (timeInSeconds % 60 == 0)
         {
-            timePillInt = (timeInSeconds / 60);
-            pillText.text = timePillInt.ToString() + " " + Entry.GetEntry("Minute_String").GetLocalizedString();
+            pillText.text = (timeInSeconds / 60).ToString() + " " + table.GetEntry("Minute_String").GetLocalizedString();
             return;
         }
        
         // Other values show the whole minutes with a fixed ":30", e.g. 90 seconds gives "1:30 ".
         int minute = timeInSeconds / 60;
-        pillText.text = minute.ToString() + ":30 " + Entry.GetEntry("Minute_String").GetLocalizedString();
+        pillText.text = minute.ToString() + ":30 " + table.GetEntry("Minute_String").GetLocalizedString();
     }
 
     /// <summary>
