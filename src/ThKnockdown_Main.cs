@@ -66,9 +66,10 @@ public class ThKnockdown_Main : MonoBehaviour
     }
 
     /// <summary>
-    /// Fills one 0.4 x 0.4 cell at (column, row) with num x num copies of go. The cell's corner is
-    /// x = -1.0 + column*0.4, z = 0.2 + row*0.4. Adding size/2 centres each piece inside its slot.
-    /// Type 1 makes red "Enemy" objects; any other type keeps the prefab's material and tag.
+    /// Fills one 0.4 x 0.4 cell at (column, row) with piecesPerSide x piecesPerSide copies of go.
+    /// The cell's corner is x = -1.0 + column*0.4, z = 0.2 + row*0.4. Adding size/2 centres each
+    /// piece inside its slot. Type 1 makes red "Enemy" objects; any other type keeps the prefab's
+    /// material and tag.
     /// </summary>
     void GenerateField(int column, int row, GameObject go, float size, int type)
     {
@@ -76,11 +77,11 @@ public class ThKnockdown_Main : MonoBehaviour
 
         // Size 0.05 gives 8 x 8 = 64 pieces, 0.1 gives 4 x 4, and 0.2 gives 2 x 2. The int cast
         // drops any slot that does not fit whole.
-        int num = (int)(defaultSize / size);
+        int piecesPerSide = (int)(defaultSize / size);
 
-        for(int i = 0; i < num; i++)
+        for(int i = 0; i < piecesPerSide; i++)
         {
-            for(int j = 0; j < num; j++)
+            for(int j = 0; j < piecesPerSide; j++)
             {
                 Vector3 new_position = new Vector3(-1.0f + column*defaultSize + i*size + size/2,go.transform.position.y, 0.2f + row*defaultSize + j*size + size/2);
                 GameObject new_object = Instantiate(go, new_position, go.transform.rotation);
