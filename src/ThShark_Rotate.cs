@@ -4,7 +4,7 @@ public class ThShark_Rotate : MonoBehaviour
 {
     float old_pos;
     float rotation;
-    float count = 0;
+    float timer = 0;
     float MAX_ROT = 4; //max rotation angle in degrees 
     // Start is called before the first frame update
     void Start()
@@ -17,8 +17,8 @@ public class ThShark_Rotate : MonoBehaviour
     {
         // Every 0.1 s the tilt is set from the vertical movement in that window, at 200 degrees
         // per unit. For example, rising 0.01 gives 2°.
-        count += Time.deltaTime;
-        if(count > 0.1f){ //rotate actions
+        timer += Time.deltaTime;
+        if(timer > 0.1f){ //rotate actions
             rotation = 200*(this.transform.position.y - old_pos);
             // Clamped to ±4° so fast vertical moves do not flip the sprite.
             if(rotation > MAX_ROT){
@@ -29,7 +29,7 @@ public class ThShark_Rotate : MonoBehaviour
             }
             this.transform.rotation = Quaternion.Euler (this.transform.rotation.eulerAngles.x , this.transform.rotation.eulerAngles.y , rotation);
             old_pos = this.transform.position.y;
-            count = 0;
+            timer = 0;
         }
     }
 }
