@@ -309,18 +309,18 @@ public class ThLabyrinth_Main : MonoBehaviour
     /// is still present until the frame ends.
     /// </summary>
     private void deleteMaze(){
-                GameObject[] row = GameObject.FindGameObjectsWithTag("Wall");
-                foreach (GameObject go in row)             // do not forget gameobject is the result
+                GameObject[] tagged = GameObject.FindGameObjectsWithTag("Wall");
+                foreach (GameObject go in tagged)             // do not forget gameobject is the result
                 {
                     GameObject.Destroy(go);
                 }
-                row = GameObject.FindGameObjectsWithTag("Timer1");
-                foreach (GameObject go in row)             // do not forget gameobject is the result
+                tagged = GameObject.FindGameObjectsWithTag("Timer1");
+                foreach (GameObject go in tagged)             // do not forget gameobject is the result
                 {
                     GameObject.Destroy(go);
                 }
-                row = GameObject.FindGameObjectsWithTag("Timer2");
-                foreach (GameObject go in row)             // do not forget gameobject is the result
+                tagged = GameObject.FindGameObjectsWithTag("Timer2");
+                foreach (GameObject go in tagged)             // do not forget gameobject is the result
                 {
                     GameObject.Destroy(go);
                 }
