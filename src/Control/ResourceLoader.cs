@@ -29,7 +29,7 @@ namespace Control
             LocationPointer.resourceLoader = this;
             
             PrepareMusic();
-            PerparImages();
+            PrepareImages();
         }
 
         void PrepareMusic ()
@@ -80,7 +80,7 @@ namespace Control
             }
         }
 
-        void PerparImages ()
+        void PrepareImages ()
         {
             // Numbered from 1 with a literal "0" prefix. For example, i = 5 gives "Food_05" and i
             // = 12 gives "Food_012".

@@ -23,7 +23,7 @@ namespace Control.Positioning
         {
             if (_useNormalized)
             {
-                _rectTransform.localPosition = GetnormalizedPosition();
+                _rectTransform.localPosition = GetNormalizedPosition();
             }
             else
             {
@@ -32,7 +32,7 @@ namespace Control.Positioning
 
         }
 
-        private Vector3 GetnormalizedPosition()
+        private Vector3 GetNormalizedPosition()
         {
             Vector2 romSpaceMaxPosition = new Vector2();
 
