@@ -10,16 +10,16 @@ namespace Control
         /// Both bounds are inclusive. An out-of-range value logs an error as well as returning
         /// false, so use this only where that log is wanted.
         /// </summary>
-        public static bool IsValueAllowed(float num, float low, float high)
+        public static bool IsValueAllowed(float value, float low, float high)
         {
             bool result = false;
-            if (num >= low && num <= high)
+            if (value >= low && value <= high)
             {
                 result = true;
             }
             else
             {
-                Debug.LogError("Value should be between " + low + " and " + high + ", but it is " + num + ".");
+                Debug.LogError("Value should be between " + low + " and " + high + ", but it is " + value + ".");
             }
             return result;
         }
@@ -30,8 +30,7 @@ namespace Control
         /// </summary>
         public static float TranslateRange(float value, float oldMin, float oldMax, float newMin, float newMax)
         {
-            float num = (value - oldMin) * (newMax - newMin) / (oldMax - oldMin) + newMin;
-            return num;
+            return (value - oldMin) * (newMax - newMin) / (oldMax - oldMin) + newMin;
         }
 
         /// <summary>
@@ -106,14 +105,14 @@ namespace Control
         /// </summary>
         public static int Modulo(int num, int mod)
         {
-            int temp = num % mod;
-            if(temp >= 0)
+            int remainder = num % mod;
+            if(remainder >= 0)
             {
-                return temp;
+                return remainder;
             }
             else 
             {
-                return temp + Mathf.Abs(mod);
+                return remainder + Mathf.Abs(mod);
             }
         }
 
@@ -212,16 +211,16 @@ namespace Control
             // Partial Fisher-Yates shuffle over 0..maxNumber-1. Each pick takes a slot from 0..i
             // and moves the last unused value into it, so no value is returned twice. Invalid
             // counts return the single-element array {-1}, which callers have to check for.
-            int[] arrayheper = null;
+            int[] candidates = null;
             int[] numbers = null;
             if(noRandomNumbers > 0 && noRandomNumbers <= maxNumber)
             {
-                arrayheper = new int[maxNumber];
+                candidates = new int[maxNumber];
                 numbers = new int[noRandomNumbers];
                 //fill the numbers
                 for(int i = 0; i < maxNumber; i++)
                 {
-                    arrayheper[i] = i;
+                    candidates[i] = i;
                 }
 
                 //randomly generate the non repeating sequence
@@ -230,8 +229,8 @@ namespace Control
                 for(int i = (maxNumber - 1); i >= 0; i--)
                 {
                     rand = Random.Range(0, i + 1);
-                    numbers[j] = arrayheper[rand];
-                    arrayheper[rand] = arrayheper[i];
+                    numbers[j] = candidates[rand];
+                    candidates[rand] = candidates[i];
                     j++;
                     if(j == noRandomNumbers)
                     {
