@@ -205,9 +205,9 @@ namespace Control
 
             if (table != null)
             {
-                var localizedTable = table.GetEntry(key);
-                if (localizedTable != null) {
-                    return localizedTable.GetLocalizedString();
+                var entry = table.GetEntry(key);
+                if (entry != null) {
+                    return entry.GetLocalizedString();
                 } else
                 {
                     Debug.LogError($"Localization entry for scenario key '{key}' not found in MivanixLanguagesTable.");
@@ -343,17 +343,17 @@ namespace Control
         /// </summary>
         public static List<TherapyScenarios> GetImplementedScenarios()
         {
-            List<TherapyScenarios> imlementedScenarios = new List<TherapyScenarios>();
+            List<TherapyScenarios> implementedScenarios = new List<TherapyScenarios>();
             TherapyScenarios[] allScenarios = (TherapyScenarios[])System.Enum.GetValues(typeof(TherapyScenarios));
             foreach (TherapyScenarios scenario in allScenarios)
             {
                 if(IsImplemented(scenario))
                 {
-                    imlementedScenarios.Add(scenario);
+                    implementedScenarios.Add(scenario);
                 }
             }
 
-            return imlementedScenarios;
+            return implementedScenarios;
         }
 
         /// <summary>
