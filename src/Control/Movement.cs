@@ -117,7 +117,7 @@ namespace Control
         /// Vector2
         /// </value>
         [HideInInspector]
-        public Vector2 forcePositionOffset { get; set; } = new Vector2((0.404f/2), (0.404f/2));
+        public Vector2 forcePositionOffset { get; set; } = new Vector2(SizeY / 2, SizeX / 2);
 
         /// <summary>
         /// Gets or sets the tilt position offset.
@@ -263,9 +263,9 @@ namespace Control
         }
         private void GetRawValues()
         {
-            float tempValue = 0;
-            float porcentajeML;
-            float porcentajeAP;
+            float totalForce = 0;
+            float copML;
+            float copAP;
             float anteNormal;
             float lateNormal;
 
@@ -277,15 +277,15 @@ namespace Control
                     // Subtracts the readings captured by ResetOffset. Until that runs, offset is
                     // all zero and raw values pass through.
                     values[i, j] = rawForce[i, j] - offset[i, j];
-                    tempValue += values[i, j];
+                    totalForce += values[i, j];
                 }
             }
             // A total of 10 or less, such as an empty board, becomes four equal tiny loads. This
             // keeps the divisions below away from zero and puts the CoP at the plate centre: 0.404
             // * 0.0002 / 0.0004 = 0.202. sumForce then reads 0.0004.
-            if (tempValue <= 10)
+            if (totalForce <= 10)
             {
-                tempValue = 0.0004f;
+                totalForce = 0.0004f;
                 values[0, 0] = 0.0001f;
                 values[0, 1] = 0.0001f;
                 values[1, 0] = 0.0001f;
@@ -293,20 +293,20 @@ namespace Control
             }
 
             //Calculos de CoP 
-            porcentajeML = SizeY * (values[1, 0] + values[1, 1]) / tempValue;
+            copML = SizeY * (values[1, 0] + values[1, 1]) / totalForce;
             // Each axis is the share of load on one side times the plate size, giving metres from
             // 0 to 0.404. The first index selects the ML side and the second the AP side. With 25
             // on every plate, ML = 0.404 * 50 / 100 = 0.202, the default forcePositionOffset, so
             // the centred position is zero.
-            porcentajeAP = SizeX * (values[0, 1] + values[1, 1]) / tempValue;
+            copAP = SizeX * (values[0, 1] + values[1, 1]) / totalForce;
 
             // 45 degrees in radians, used to rotate the CoP axes about the plate centre for tandem
             // stance, so equal loads stay at the centre. For ML 0.3 and AP 0.1: late = 0.202 +
             // 0.7071 * 0.2 = 0.343, ante = 0.202 + 0.7071 * -0.004 = 0.199.
-            const float offsetd = 45 * (Mathf.PI / 180);
+            const float tandemAngle = 45 * (Mathf.PI / 180);
             //Calculo de TandemStance a partir de la transformada de CoP
-            lateNormal = Mathf.Cos(offsetd) * (porcentajeML - SizeY / 2) - Mathf.Sin(offsetd) * (porcentajeAP - SizeX / 2) + SizeY / 2;
-            anteNormal = Mathf.Sin(offsetd) * (porcentajeML - SizeY / 2) + Mathf.Cos(offsetd) * (porcentajeAP - SizeX / 2) + SizeX / 2;
+            lateNormal = Mathf.Cos(tandemAngle) * (copML - SizeY / 2) - Mathf.Sin(tandemAngle) * (copAP - SizeX / 2) + SizeY / 2;
+            anteNormal = Mathf.Sin(tandemAngle) * (copML - SizeY / 2) + Mathf.Cos(tandemAngle) * (copAP - SizeX / 2) + SizeX / 2;
 
             // Keeps the offset-corrected plate values, or the tiny fill values, for the Symmetry
             // log in LoggingHandler.
@@ -314,9 +314,9 @@ namespace Control
             force[1, 0] = values[1, 0];
             force[0, 1] = values[0, 1];
             force[1, 1] = values[1, 1];
-            sumForce = tempValue;
+            sumForce = totalForce;
 
-            rawCOPForce = new Vector2(porcentajeML, porcentajeAP);
+            rawCOPForce = new Vector2(copML, copAP);
             rawTandemForce = new Vector2(lateNormal, anteNormal);
             // Tilt angles are passed through from QTCommunication without scaling.
             rawRotation = new Vector2(angleX, angleY);
@@ -503,7 +503,7 @@ namespace Control
         public void MiddleCenter()
         {
             // Same value as the initial forcePositionOffset: the plate midpoint on both axes.
-            forcePositionOffset = new Vector2((0.404f / 2), (0.404f / 2));
+            forcePositionOffset = new Vector2(SizeY / 2, SizeX / 2);
         }
 
         /// <summary>
