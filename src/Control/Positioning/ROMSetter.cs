@@ -20,8 +20,7 @@ namespace Control.Positioning
         [NonSerialized] public int value;
 
         /// <summary>
-        /// Steps run from 0 to 5. The literal 5 and 0 in the click handlers and the 5.0f in the bar
-        /// size must match these bounds.
+        /// Steps run from 0 to 5.
         /// </summary>
         private const int MinValue = 0;
         private const int MaxValue = 5;
@@ -63,7 +62,7 @@ namespace Control.Positioning
         {
             // The bar height is 30 + value × 94. Step 0 gives 30 and step 5 gives 500. The width
             // stays 40.
-            _selectedRomBar.sizeDelta = new Vector2(40, 30 + value * 470.0f / 5.0f);
+            _selectedRomBar.sizeDelta = new Vector2(40, 30 + value * 470.0f / MaxValue);
         }
 
         private void UpdateTextDisplay()
@@ -84,7 +83,7 @@ namespace Control.Positioning
         {
             _decreaseButton.interactable = true;
 
-            if (value < 5)
+            if (value < MaxValue)
             {
                 value++;
                 SetROMBarSize();
@@ -92,7 +91,7 @@ namespace Control.Positioning
                 controller.UpdateRom();
             }
 
-            if (value >= 5)
+            if (value >= MaxValue)
             {
                 _increaseButton.interactable = false;
             }
@@ -102,7 +101,7 @@ namespace Control.Positioning
         {
             _increaseButton.interactable = true;
 
-            if (value > 0)
+            if (value > MinValue)
             {
                 value--;
                 SetROMBarSize();
@@ -110,7 +109,7 @@ namespace Control.Positioning
                 controller.UpdateRom();
             }
 
-            if (value <= 0)
+            if (value <= MinValue)
             {
                 _decreaseButton.interactable = false;
             }
