@@ -350,10 +350,10 @@ namespace Control
             // Convert floats to bytes
             for (int i = 0; i < floatArray.Length; i++)
             {
-                byte[] n = BitConverter.GetBytes(floatArray[i]);
+                byte[] floatBytes = BitConverter.GetBytes(floatArray[i]);
                 for (int j = 0; j < 4; j++)
                 {
-                    byteArray[i * 4 + j] = n[j];
+                    byteArray[i * 4 + j] = floatBytes[j];
                 }
             }
             return byteArray;
@@ -362,17 +362,15 @@ namespace Control
         {
             // deviceMode is sent as its enum number, so reordering DeviceMode changes what the
             // service receives.
-            float[] floatArray = new float[NumSendFloats]
+            return new float[NumSendFloats]
             {
-                       6,           // Array lenght
+                       NumSendFloats, // Array lenght
                        unityStatus, // Unity Status (1 for On)
                        (int)deviceMode,      // Output mode
                        0,           // CoP Offset X
                        0,           // CoP Offset Y
                        3            // Extra Info
             };
-
-            return floatArray;
         }
     }
 }
