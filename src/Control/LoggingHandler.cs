@@ -82,7 +82,7 @@ namespace Control
         void LogData()
         {
             // Ticks to seconds since Begin, so 25,000,000 ticks gives 2.5 s.
-            float timeStampF = (((float)(tick - tickInit)) / 10000000f);
+            float timeStampF = (tick - tickInit) / 10000000f;
             if (index >= 0 && index <= maxIndex)
             {
                 LoggingC.timeStamp[index] = timeStampF;
@@ -142,16 +142,16 @@ namespace Control
 
             // One row per sample holding x, y and time. BeginLimitsOfStability must run first,
             // because LoSData is null until then.
-            float[,] _loSData = new float[lastSample, 3];
+            float[,] directionSamples = new float[lastSample, 3];
 
             for (int j = 0; j < lastSample; j++)
             {
-                _loSData[j, 0] = LoggingC.loggedPosition[j].x;
-                _loSData[j, 1] = LoggingC.loggedPosition[j].y;
-                _loSData[j, 2] = LoggingC.timeStamp[j];
+                directionSamples[j, 0] = LoggingC.loggedPosition[j].x;
+                directionSamples[j, 1] = LoggingC.loggedPosition[j].y;
+                directionSamples[j, 2] = LoggingC.timeStamp[j];
             }
 
-            LoSData.Add(_loSData);
+            LoSData.Add(directionSamples);
             LoSDirectionIndex.Add(directionIndex);
         }
 
