@@ -161,8 +161,8 @@ namespace Control
 
         /// <summary>
         /// No loading indicator is created here, and the create coroutine gets null as its last
-        /// argument. b is the create's failure path: it asks whether the clinician exists before
-        /// deciding what to offer.
+        /// argument. onCreateFailed is the create's failure path: it asks whether the clinician
+        /// exists before deciding what to offer.
         /// </summary>
         public void CreateClinician(Clinician clinician, string institutionId, Transform parent, Action<string> resultHandlerCallback, Action onDiscard)
         {
@@ -171,7 +171,7 @@ namespace Control
             // Used when the existence check itself failed and was retried from the logout popup. A
             // "No clinicians found!" reply or a null reply re-runs the whole create at once,
             // without asking the user again. Any other message goes to the caller.
-            Action<string> rh2 = (errorMessage) => {
+            Action<string> onRetriedExistenceReply = (errorMessage) => {
                 if (errorMessage != null && errorMessage.StartsWith("No clinicians found!"))
                 {
                     retryAction?.Invoke();
@@ -190,7 +190,7 @@ namespace Control
             // found!" leads to discard/retry, and that retry repeats the whole create. Any other
             // reply goes straight to the caller, including null. The prefix is matched literally
             // and case-sensitively against the server's text.
-            Action<string> rh1 = (errorMessage) => {
+            Action<string> onExistenceReply = (errorMessage) => {
                 if (errorMessage != null && errorMessage.StartsWith("No clinicians found!"))
                 {
                     ShowDiscardRetryPopup(parent, retryAction, onDiscard);
@@ -203,14 +203,14 @@ namespace Control
 
             // This first check uses the institutionId argument. Its retry goes through
             // DoesClinicianExist, which uses DBManager.institutionID instead.
-            Action b = () => StartCoroutine(LocationPointer.databaseConnection.DoesClinicianExistCoroutine(clinician, institutionId, 
-            (errorMessage) => rh1?.Invoke(errorMessage), 
+            Action onCreateFailed = () => StartCoroutine(LocationPointer.databaseConnection.DoesClinicianExistCoroutine(clinician, institutionId, 
+            (errorMessage) => onExistenceReply?.Invoke(errorMessage), 
             () => ShowLogoutRetryPopup(parent, () => DoesClinicianExist(
-                (errorMessage) => rh2?.Invoke(errorMessage)
+                (errorMessage) => onRetriedExistenceReply?.Invoke(errorMessage)
             , clinician, parent))));
 
             StartCoroutine(LocationPointer.databaseConnection.CreateClinicianCoroutine(resultHandlerCallback,
-            b, clinician, institutionId, null));
+            onCreateFailed, clinician, institutionId, null));
         }
         #endregion
 
@@ -403,9 +403,9 @@ namespace Control
             Action exitAction = () => LocationPointer.menuController.ButtonPrevousMenu(true);
 
             
-            Action rh = () => ShowDiscardRetryPopup(parent, retryAction, exitAction);
+            Action onConnectionError = () => ShowDiscardRetryPopup(parent, retryAction, exitAction);
 
-            StartCoroutine(LocationPointer.databaseConnection.CreateTherapySessionCoroutine(result, rh, activeLoadingPopup));
+            StartCoroutine(LocationPointer.databaseConnection.CreateTherapySessionCoroutine(result, onConnectionError, activeLoadingPopup));
             
         }
 
@@ -440,9 +440,9 @@ namespace Control
 
             // Discard returns to the previous menu, as in CreateTherapySession.
             Action exitAction = () => LocationPointer.menuController.ButtonPrevousMenu(true);
-            Action rh = () => ShowDiscardRetryPopup(parent, retryAction, exitAction);
+            Action onConnectionError = () => ShowDiscardRetryPopup(parent, retryAction, exitAction);
 
-            StartCoroutine(LocationPointer.databaseConnection.GetLastTherapySessionForROMCoroutine(setupCallback, rh, patientId, scenario, mivanixMode, activeLoadingPopup));
+            StartCoroutine(LocationPointer.databaseConnection.GetLastTherapySessionForROMCoroutine(setupCallback, onConnectionError, patientId, scenario, mivanixMode, activeLoadingPopup));
         }
 
 
@@ -456,9 +456,9 @@ namespace Control
                 activeLoadingPopup.GetComponent<LoadingTextController>().BeginSequence();
             }
 
-            Action rh = () => ShowLogoutRetryPopup(parent, retryAction);
+            Action onConnectionError = () => ShowLogoutRetryPopup(parent, retryAction);
 
-            StartCoroutine(LocationPointer.databaseConnection.ListTherapySessionsCoroutine(parserCallback, rh, 
+            StartCoroutine(LocationPointer.databaseConnection.ListTherapySessionsCoroutine(parserCallback, onConnectionError, 
             patientId, activeLoadingPopup));
             
         }
@@ -478,9 +478,9 @@ namespace Control
                 activeLoadingPopup.GetComponent<LoadingTextController>().BeginSequence();
             }
 
-            Action rh = () => ShowDSRPopup(parent, retryAction, onDiscard, onSkip);
+            Action onConnectionError = () => ShowDSRPopup(parent, retryAction, onDiscard, onSkip);
 
-            StartCoroutine(LocationPointer.databaseConnection.ListTherapySessionsCoroutine(parserCallback, rh,
+            StartCoroutine(LocationPointer.databaseConnection.ListTherapySessionsCoroutine(parserCallback, onConnectionError,
             patientId, activeLoadingPopup));
         }
         #endregion
@@ -496,10 +496,10 @@ namespace Control
                 activeLoadingPopup.GetComponent<LoadingTextController>().BeginSequence();
             }
 
-            Action rh = () => ShowLogoutRetryPopup(parent, retryAction);
+            Action onConnectionError = () => ShowLogoutRetryPopup(parent, retryAction);
 
             StartCoroutine(LocationPointer.databaseConnection.GetNumberOfAssessmentSessionsCoroutine(parserCallback, 
-            rh, patientId, activeLoadingPopup));
+            onConnectionError, patientId, activeLoadingPopup));
         }
 
         public void ListAssessmentSessions(Action<string> parserCallback, string patientId, Transform parent)
@@ -512,10 +512,10 @@ namespace Control
                 activeLoadingPopup.GetComponent<LoadingTextController>().BeginSequence();
             }
 
-            Action rh = () => ShowLogoutRetryPopup(parent, retryAction);
+            Action onConnectionError = () => ShowLogoutRetryPopup(parent, retryAction);
 
             StartCoroutine(LocationPointer.databaseConnection.ListAssessmentSessionsCoroutine(parserCallback, 
-            rh, patientId, activeLoadingPopup));
+            onConnectionError, patientId, activeLoadingPopup));
         }
         /// <summary>
         /// Same popup rule as the ListTherapySessions overload that takes onDiscard and onSkip.
@@ -530,9 +530,9 @@ namespace Control
                 activeLoadingPopup.GetComponent<LoadingTextController>().BeginSequence();
             }
 
-            Action rh = () => ShowDSRPopup(parent, retryAction, onDiscard, onSkip);
+            Action onConnectionError = () => ShowDSRPopup(parent, retryAction, onDiscard, onSkip);
 
-            StartCoroutine(LocationPointer.databaseConnection.ListAssessmentSessionsCoroutine(parserCallback, rh,
+            StartCoroutine(LocationPointer.databaseConnection.ListAssessmentSessionsCoroutine(parserCallback, onConnectionError,
             patientId, activeLoadingPopup));
         }
 
@@ -546,9 +546,9 @@ namespace Control
                 activeLoadingPopup.GetComponent<LoadingTextController>().BeginSequence();
             }
 
-            Action rh = () => ShowLogoutRetryPopup(parent, retryAction);
+            Action onConnectionError = () => ShowLogoutRetryPopup(parent, retryAction);
 
-            StartCoroutine(LocationPointer.databaseConnection.GetCompleteAssessmentSessionCoroutine(parserCallback, rh, 
+            StartCoroutine(LocationPointer.databaseConnection.GetCompleteAssessmentSessionCoroutine(parserCallback, onConnectionError, 
             dataId, activeLoadingPopup));
         }
 
@@ -565,9 +565,9 @@ namespace Control
                 activeLoadingPopup.GetComponent<LoadingTextController>().BeginSequence();
             }
 
-            Action rh = () => ShowDSRPopup(parent, retryAction, onDiscard, onSkip);
+            Action onConnectionError = () => ShowDSRPopup(parent, retryAction, onDiscard, onSkip);
 
-            StartCoroutine(LocationPointer.databaseConnection.GetCompleteAssessmentSessionCoroutine(parserCallback, rh,
+            StartCoroutine(LocationPointer.databaseConnection.GetCompleteAssessmentSessionCoroutine(parserCallback, onConnectionError,
             dataId, activeLoadingPopup));
         }
 
@@ -587,10 +587,10 @@ namespace Control
                 activeLoadingPopup.GetComponent<LoadingTextController>().BeginSequence(true);
             }
 
-            Action rh = () => ShowDiscardRetryPopup(parent, retryAction, resultHandler);
+            Action onConnectionError = () => ShowDiscardRetryPopup(parent, retryAction, resultHandler);
 
             StartCoroutine(LocationPointer.databaseConnection.CreateAssessmentSessionCoroutine(resultHandler, 
-            rh, patientID, institutionID, clinicianID, assessmentScenario, dateTime, resultJsonData, rawJsonData, 
+            onConnectionError, patientID, institutionID, clinicianID, assessmentScenario, dateTime, resultJsonData, rawJsonData, 
             activeLoadingPopup));
         }
         #endregion
@@ -629,10 +629,10 @@ namespace Control
                 activeLoadingPopup.GetComponent<LoadingTextController>().BeginSequence(true);
             }
 
-            Action rh = () => ShowDiscardRetryPopup(parent, retryAction, onDiscard);
+            Action onConnectionError = () => ShowDiscardRetryPopup(parent, retryAction, onDiscard);
 
             StartCoroutine(LocationPointer.databaseConnection.UpdateDeviceServiceFlagCoroutine(resultHandlerCallback,
-            rh, 
+            onConnectionError, 
             uniqueDeviceId, flag, 
             activeLoadingPopup));
         }
@@ -649,8 +649,8 @@ namespace Control
             }
 
             // No discard action is passed, so onDiscard stays at its null default.
-            Action rh = () => ShowDiscardRetryPopup(parent, retryAction);
-            StartCoroutine(LocationPointer.databaseConnection.CreateBugReportCoroutine(resultHandlerCallback, rh,
+            Action onConnectionError = () => ShowDiscardRetryPopup(parent, retryAction);
+            StartCoroutine(LocationPointer.databaseConnection.CreateBugReportCoroutine(resultHandlerCallback, onConnectionError,
             uniqueDeviceId, bugDescription, activeLoadingPopup));
         }
 
