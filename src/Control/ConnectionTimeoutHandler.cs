@@ -619,9 +619,9 @@ namespace Control
         /// <summary>
         /// Failure offers discard or retry. Discard runs the caller's onDiscard.
         /// </summary>
-        public void UpdateDeviceServiceFlag(Action<string> resultHandlerCallback, string uniqueDeviceId, bool flag, Transform parent, Action onDiscard)
+        public void UpdateDeviceServiceFlag(Action<string> resultHandlerCallback, string uniqueDeviceId, bool serviceRequested, Transform parent, Action onDiscard)
         {
-            Action retryAction = () => UpdateDeviceServiceFlag(resultHandlerCallback, uniqueDeviceId, flag, parent, onDiscard);
+            Action retryAction = () => UpdateDeviceServiceFlag(resultHandlerCallback, uniqueDeviceId, serviceRequested, parent, onDiscard);
 
             if (activeLoadingPopup == null && !_suppressLoadingIndicator)
             {
@@ -633,7 +633,7 @@ namespace Control
 
             StartCoroutine(LocationPointer.databaseConnection.UpdateDeviceServiceFlagCoroutine(resultHandlerCallback,
             onConnectionError, 
-            uniqueDeviceId, flag, 
+            uniqueDeviceId, serviceRequested, 
             activeLoadingPopup));
         }
         #endregion

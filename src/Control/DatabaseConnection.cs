@@ -367,11 +367,11 @@ namespace Control
         }
 
         /// <summary>Reply: "0".</summary>
-        public IEnumerator UpdateDeviceServiceFlagCoroutine(Action<string> resultHandler, Action onConnectionError, string uniqueDeviceId, bool flag, GameObject loadingPopup)
+        public IEnumerator UpdateDeviceServiceFlagCoroutine(Action<string> resultHandler, Action onConnectionError, string uniqueDeviceId, bool serviceRequested, GameObject loadingPopup)
         {
             WWWForm form = new WWWForm();
             AddField(form, "unique_device_id", uniqueDeviceId);
-            AddField(form, "service_requested", flag ? "1" : "0");
+            AddField(form, "service_requested", serviceRequested ? "1" : "0");
 
             yield return Send("update_device_service_flag", form, loadingPopup, resultHandler, onConnectionError);
         }
