@@ -95,10 +95,10 @@ namespace Control
 
         public string GetDateTimeString()
         {
-            DateTime dT = GetDateTime();
-            string month = StringFormatter.GetShortMonthString(dT.Month);
+            DateTime date = GetDateTime();
+            string month = StringFormatter.GetShortMonthString(date.Month);
             // Day, short month name and year, separated by spaces.
-            return string.Format("{0} {1} {2}", dT.Day, month, dT.Year);
+            return string.Format("{0} {1} {2}", date.Day, month, date.Year);
         }
 
 
@@ -124,7 +124,7 @@ namespace Control
             // secondSetting, timeSet, timePlayed, mivanixMode, score, romX, romY.
             if (dataArray.Length != 14)
             {
-                Debug.LogWarning($"TryParseWebresultFormat: Input data string has {dataArray.Length} fields, but expected {14}. Data: {data}");
+                Debug.LogWarning($"TryParseWebresultFormat: Input data string has {dataArray.Length} fields, but expected 14. Data: {data}");
                 return false;
             }
             // Only the numeric fields are checked. Text fields, including dateTime, are taken as
