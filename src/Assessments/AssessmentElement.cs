@@ -41,7 +41,7 @@ namespace Assessments
         public void SaveLimitsOfStabilityResults(float averageRT, float averageMVL, float averageEPE, float averageMXE, float averageDCL, List<LoSSegmentData> limitsOfStabilityLoggedPositions)
         {
             results = new float[] { averageRT, averageMVL, averageEPE, averageMXE, averageDCL };
-            limitsOfStabilityLoggedPositions = limitsOfStabilityLoggedPositions;
+            this.limitsOfStabilityLoggedPositions = limitsOfStabilityLoggedPositions;
         }
         #endregion
 
