@@ -64,31 +64,31 @@ namespace Main.Reporting
                             column.Item().ShowEntire().Element(AddFirstPage);
                             // Sections always appear in this fixed order, each only when its done
                             // flag is set. The notes box always comes last.
-                            if (_reportData.assessmnets.stabilometryBLDone)
+                            if (_reportData.assessments.stabilometryBLDone)
                             {
                                 column.Item().ShowEntire().Element(AddStabilometryElement);
                             }
-                            if (_reportData.assessmnets.limitsOfStabilityDone)
+                            if (_reportData.assessments.limitsOfStabilityDone)
                             {
                                 column.Item().ShowEntire().Element(AddLimitsOfStabilityElement);
                             }
-                            if(_reportData.assessmnets.mCTSIBDone)
+                            if(_reportData.assessments.mCTSIBDone)
                             {
                                 column.Item().ShowEntire().Element(AddmCTSIBElement);
                             }
-                            if(_reportData.assessmnets.symmetryDone)
+                            if(_reportData.assessments.symmetryDone)
                             {
                                 column.Item().ShowEntire().Element(AddSymmetryElement);
                             }
-                            if(_reportData.assessmnets.steppingDone)
+                            if(_reportData.assessments.steppingDone)
                             {
                                 column.Item().ShowEntire().Element(AddSteppingElement);
                             }
-                            if(_reportData.assessmnets.fiveTimesSitToStandDone)
+                            if(_reportData.assessments.fiveTimesSitToStandDone)
                             {
                                 column.Item().ShowEntire().Element(AddFiveTimesSitToStandElement);
                             }
-                            if(_reportData.assessmnets.rangeOfMotionCOPDone)
+                            if(_reportData.assessments.rangeOfMotionCOPDone)
                             {
                                 column.Item().ShowEntire().Element(AddRangeOfMotionCOPElement);
                             }
@@ -176,8 +176,8 @@ namespace Main.Reporting
                     column.Item().PaddingBottom(SpacingLarge);
                 }
 
-                // Add a section to list all the assessmnets completed during the session
-                List<string> assessmentsCompleted = _reportData.assessmnets.GetCompletedAssessments();
+                // Add a section to list all the assessments completed during the session
+                List<string> assessmentsCompleted = _reportData.assessments.GetCompletedAssessments();
                 ReportGeneratorHelper.AddCompletedAssessmentsElement(column.Item(),
                     _stringTable.GetEntry("PDF_Report_Assessments_Completed").GetLocalizedString(),
                     assessmentsCompleted);
@@ -241,24 +241,24 @@ namespace Main.Reporting
                     ReportGeneratorHelper.AddStabilometryMeasurementElement(
                         row.RelativeItem(1),
                         in _reportData,
-                        _reportData.assessmnets.firstStabilometryBLData,
+                        _reportData.assessments.firstStabilometryBLData,
                         _reportImageData.stabilometryFirstMeasurement,
                         _stringTable.GetEntry("PDF_Report_First_Measurement").GetLocalizedString(),
-                        _reportData.assessmnets.firstStabilometryBLData?.dateString
+                        _reportData.assessments.firstStabilometryBLData?.dateString
                     );
 
 					// The final chart is added only when last data exists. With a single session,
 					// the first chart takes the full row width, since it is the only relative
 					// item.
-					if (_reportData.assessmnets.lastStabilometryBLData != null)
+					if (_reportData.assessments.lastStabilometryBLData != null)
                     {
 						ReportGeneratorHelper.AddStabilometryMeasurementElement(
 							row.RelativeItem(1),
 							in _reportData,
-							_reportData.assessmnets.lastStabilometryBLData,
+							_reportData.assessments.lastStabilometryBLData,
 							_reportImageData.stabilometryFinalMeasurement,
 							_stringTable.GetEntry("PDF_Report_Final_Measurement").GetLocalizedString(),
-							_reportData.assessmnets.lastStabilometryBLData?.dateString
+							_reportData.assessments.lastStabilometryBLData?.dateString
 						);
 					}
 				});
@@ -281,12 +281,12 @@ namespace Main.Reporting
                     // Values go in this order: limit, RT, MVL, EPE, MXE, DCL. The final
                     // measurement below uses the same order, so both columns line up.
                     string[] limitsOfStabilityValues = { 
-                        _reportData.assessmnets.firstLimitsOfStabilityData.limit,
-                        _reportData.assessmnets.firstLimitsOfStabilityData.averageRT,
-                        _reportData.assessmnets.firstLimitsOfStabilityData.averageMVL,
-                        _reportData.assessmnets.firstLimitsOfStabilityData.averageEPE,
-                        _reportData.assessmnets.firstLimitsOfStabilityData.averageMXE,
-                        _reportData.assessmnets.firstLimitsOfStabilityData.averageDCL,
+                        _reportData.assessments.firstLimitsOfStabilityData.limit,
+                        _reportData.assessments.firstLimitsOfStabilityData.averageRT,
+                        _reportData.assessments.firstLimitsOfStabilityData.averageMVL,
+                        _reportData.assessments.firstLimitsOfStabilityData.averageEPE,
+                        _reportData.assessments.firstLimitsOfStabilityData.averageMXE,
+                        _reportData.assessments.firstLimitsOfStabilityData.averageDCL,
                     };
 
                     ReportGeneratorHelper.AddLimitsOfStabilityMeasurementElement(
@@ -294,18 +294,18 @@ namespace Main.Reporting
                         limitsOfStabilityValues,
                         _reportImageData.losFirstMeasurement,
                         _stringTable.GetEntry("PDF_Report_First_Measurement").GetLocalizedString(),
-                        _reportData.assessmnets.firstLimitsOfStabilityData.dateString
+                        _reportData.assessments.firstLimitsOfStabilityData.dateString
                     );
                     
-                    if (_reportData.assessmnets.lastLimitsOfStabilityData != null)
+                    if (_reportData.assessments.lastLimitsOfStabilityData != null)
                     {
                         string[] lastLimitsOfStabilityValues = {
-                            _reportData.assessmnets.lastLimitsOfStabilityData.limit,
-                            _reportData.assessmnets.lastLimitsOfStabilityData.averageRT,
-                            _reportData.assessmnets.lastLimitsOfStabilityData.averageMVL,
-                            _reportData.assessmnets.lastLimitsOfStabilityData.averageEPE,
-                            _reportData.assessmnets.lastLimitsOfStabilityData.averageMXE,
-                            _reportData.assessmnets.lastLimitsOfStabilityData.averageDCL,
+                            _reportData.assessments.lastLimitsOfStabilityData.limit,
+                            _reportData.assessments.lastLimitsOfStabilityData.averageRT,
+                            _reportData.assessments.lastLimitsOfStabilityData.averageMVL,
+                            _reportData.assessments.lastLimitsOfStabilityData.averageEPE,
+                            _reportData.assessments.lastLimitsOfStabilityData.averageMXE,
+                            _reportData.assessments.lastLimitsOfStabilityData.averageDCL,
                         };
 
                         ReportGeneratorHelper.AddLimitsOfStabilityMeasurementElement(
@@ -313,7 +313,7 @@ namespace Main.Reporting
                             lastLimitsOfStabilityValues,
                             _reportImageData.losFinalMeasurement,
                             _stringTable.GetEntry("PDF_Report_Final_Measurement").GetLocalizedString(),
-                            _reportData.assessmnets.lastLimitsOfStabilityData.dateString
+                            _reportData.assessments.lastLimitsOfStabilityData.dateString
                         );
                     }
                 });
@@ -349,7 +349,7 @@ namespace Main.Reporting
                         row.RelativeItem(1),
                         _reportImageData.symmetryFirstMeasurement,
                         _stringTable.GetEntry("PDF_Report_First_Measurement").GetLocalizedString(),
-                        _reportData.assessmnets.firstSymmetryData.dateString
+                        _reportData.assessments.firstSymmetryData.dateString
                     );
                     }
 
@@ -359,7 +359,7 @@ namespace Main.Reporting
                         row.RelativeItem(1),
                         _reportImageData.symmetryFinalMeasurement,
                         _stringTable.GetEntry("PDF_Report_Final_Measurement").GetLocalizedString(),
-                        _reportData.assessmnets.lastSymmetryData.dateString
+                        _reportData.assessments.lastSymmetryData.dateString
                     );
                     }
                 });

@@ -17,7 +17,7 @@ namespace Main.Reporting
         public string COPTrainingDuration;
         public string TiltTrainingDuration;
 
-        public AssessmentReportData assessmnets;
+        public AssessmentReportData assessments;
 
         //Training
         public byte[] TremorGraphImage;
@@ -118,8 +118,8 @@ namespace Main.Reporting
 
         private void AssessmentParser(string webResult) {
             AssessmentAnalysisResults results = new AssessmentAnalysisResults(webResult);
-            assessmnets = new AssessmentReportData(results);
-            // Cleared after assessmnets is assigned, so ready implies the assessment data is
+            assessments = new AssessmentReportData(results);
+            // Cleared after assessments is assigned, so ready implies the assessment data is
             // present.
             _assessmentDataIsBeingProcessed = false;
         }

@@ -196,12 +196,12 @@ namespace Main.Reporting
             if (!isGeneratingReport)
                 yield break;
 
-            if (data.assessmnets.stabilometryBLDone)
+            if (data.assessments.stabilometryBLDone)
             {
-                if (data.assessmnets.firstStabilometryBLData != null)
+                if (data.assessments.firstStabilometryBLData != null)
                 {
                     yield return chartCaptureManager.GenerateAndCaptureStabilometry(
-                        data.assessmnets.firstStabilometryBLData.sessionId,
+                        data.assessments.firstStabilometryBLData.sessionId,
                         reportImageData.stabilometryFirstMeasurement,
                         this.transform.parent,
                         onDiscard
@@ -212,10 +212,10 @@ namespace Main.Reporting
                     Debug.LogWarning("Stabilometry first measurement data not available");
                     reportImageData.stabilometryFirstMeasurement = null;
                 }
-                if (data.assessmnets.lastStabilometryBLData != null)
+                if (data.assessments.lastStabilometryBLData != null)
                 {
                     yield return chartCaptureManager.GenerateAndCaptureStabilometry(
-                        data.assessmnets.lastStabilometryBLData.sessionId,
+                        data.assessments.lastStabilometryBLData.sessionId,
                         reportImageData.stabilometryFinalMeasurement,
                         this.transform.parent,
                         onDiscard
@@ -238,12 +238,12 @@ namespace Main.Reporting
                 yield break;
 
             // Generate Limits of Stability Chart
-            if (data.assessmnets.limitsOfStabilityDone)
+            if (data.assessments.limitsOfStabilityDone)
             {
-                if (data.assessmnets.firstLimitsOfStabilityData != null)
+                if (data.assessments.firstLimitsOfStabilityData != null)
                 {
                     yield return chartCaptureManager.GenerateAndCaptureLoS(
-                        data.assessmnets.firstLimitsOfStabilityData.sessionId,
+                        data.assessments.firstLimitsOfStabilityData.sessionId,
                         (byte[] bytes) => reportImageData.losFirstMeasurement = bytes,
                         this.transform.parent,
                         onDiscard
@@ -256,10 +256,10 @@ namespace Main.Reporting
                     );
                     reportImageData.losFirstMeasurement = null;
                 }
-                if (data.assessmnets.lastLimitsOfStabilityData != null)
+                if (data.assessments.lastLimitsOfStabilityData != null)
                 {
                     yield return chartCaptureManager.GenerateAndCaptureLoS(
-                        data.assessmnets.lastLimitsOfStabilityData.sessionId,
+                        data.assessments.lastLimitsOfStabilityData.sessionId,
                         (byte[] bytes) => reportImageData.losFinalMeasurement = bytes,
                         this.transform.parent,
                         onDiscard
@@ -286,10 +286,10 @@ namespace Main.Reporting
             // and captured before the next one replaces it.
             yield return new WaitForEndOfFrame();
 
-            if (data.assessmnets.mCTSIBDone)
+            if (data.assessments.mCTSIBDone)
             {
                 chartCaptureManager.ConfigureAndDisplayChart(
-                    data.assessmnets.mCTSIBData,
+                    data.assessments.mCTSIBData,
                     AssessmentType.mCTSIB
                 );
 
@@ -309,17 +309,17 @@ namespace Main.Reporting
 
             // The first and final symmetry charts share the display in turn. The first must be
             // captured before the last is configured.
-            if (data.assessmnets.symmetryDone)
+            if (data.assessments.symmetryDone)
             {
                 chartCaptureManager.ConfigureAndDisplaySymmetryChart(
-                    data.assessmnets.firstSymmetryData
+                    data.assessments.firstSymmetryData
                 );
 
                 yield return chartCaptureManager.CaptureChartForPdf(
                     (byte[] bytes) => reportImageData.symmetryFirstMeasurement = bytes
                 );
 
-                if (data.assessmnets.lastSymmetryData == null)
+                if (data.assessments.lastSymmetryData == null)
                 {
                     Debug.LogWarning("Symmetry final measurement data not available");
                     reportImageData.symmetryFinalMeasurement = null;
@@ -327,7 +327,7 @@ namespace Main.Reporting
                 else
                 {
                     chartCaptureManager.ConfigureAndDisplaySymmetryChart(
-                        data.assessmnets.lastSymmetryData
+                        data.assessments.lastSymmetryData
                     );
 
                     yield return chartCaptureManager.CaptureChartForPdf(
@@ -346,10 +346,10 @@ namespace Main.Reporting
                 yield break;
             yield return new WaitForEndOfFrame();
 
-            if (data.assessmnets.steppingDone)
+            if (data.assessments.steppingDone)
             {
                 chartCaptureManager.ConfigureAndDisplayChart(
-                    data.assessmnets.steppingData,
+                    data.assessments.steppingData,
                     AssessmentType.Stepping
                 );
 
@@ -367,10 +367,10 @@ namespace Main.Reporting
                 yield break;
             yield return new WaitForEndOfFrame();
 
-            if (data.assessmnets.fiveTimesSitToStandDone)
+            if (data.assessments.fiveTimesSitToStandDone)
             {
                 chartCaptureManager.ConfigureAndDisplayChart(
-                    data.assessmnets.fiveTimesSitToStandData,
+                    data.assessments.fiveTimesSitToStandData,
                     AssessmentType.FiveTimesSitToStand
                 );
 
@@ -388,10 +388,10 @@ namespace Main.Reporting
                 yield break;
             yield return new WaitForEndOfFrame();
 
-            if (data.assessmnets.rangeOfMotionCOPDone)
+            if (data.assessments.rangeOfMotionCOPDone)
             {
                 chartCaptureManager.ConfigureAndDisplayChart(
-                    data.assessmnets.rangeOfMotionCOPData,
+                    data.assessments.rangeOfMotionCOPData,
                     AssessmentType.ROMCOP
                 );
 
